@@ -1,0 +1,198 @@
+using Common;
+using Mode;
+using RestSharp;
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Threading;
+
+namespace Dal.bi
+{
+	public class Live
+	{
+		private readonly string heartUrl;
+
+		private readonly string taskUrl;
+
+		private readonly string signUrl;
+
+		private long taskStartTime;
+
+		private long taskEndTime;
+
+		private string awardUserName;
+
+		private string signUserName;
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Live()
+		{
+			heartUrl = "https://api.live.bilibili.com/rc/v1/Seed/webHeart";
+			taskUrl = "https://api.live.bilibili.com/gift/v4/smalltv/getAward?ts={0}&_device=android_c&appkey=YOUR_APP_KEY";
+			signUrl = "https://api.live.bilibili.com/sign/doSign?appkey=YOUR_APP_KEY&ts=:Time";
+			awardUserName = "";
+			signUserName = "";
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void Start()
+		{
+			// Both loops run as background threads, so they never keep the process alive; they
+			// also stop once PublicVar.IsExit is set.
+			Thread val = new Thread(SignLoop);
+			val.IsBackground = true;
+			val.Start();
+			Thread val2 = new Thread(AwardLoop);
+			val2.IsBackground = true;
+			val2.Start();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void SignLoop()
+		{
+			while (!PublicVar.IsExit)
+			{
+				if (PublicConfig.LiveAutoSign && !string.IsNullOrEmpty(((BiliUserInfo)PublicVar.UserInfo).UName))
+				{
+					// Signs once per distinct user name; the same user stays unsigned again until
+					// another name is seen in between.
+					if (signUserName != ((BiliUserInfo)PublicVar.UserInfo).UName)
+					{
+						signUserName = ((BiliUserInfo)PublicVar.UserInfo).UName;
+						Sign();
+					}
+
+					Thread.Sleep(60000);
+				}
+				else
+				{
+					Thread.Sleep(10000);
+				}
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void AwardLoop()
+		{
+			while (!PublicVar.IsExit)
+			{
+				// Any failure, including a missing user info, is swallowed, and the loop still
+				// waits the full 60 seconds before retrying.
+				try
+				{
+					if (!PublicConfig.LiveAutoGetAward || string.IsNullOrEmpty(((BiliUserInfo)PublicVar.UserInfo).UName))
+					{
+						Thread.Sleep(10000);
+						continue;
+					}
+
+					// The task is fetched only when the signed-in name changes; the heartbeat
+					// still goes out every pass.
+					if (awardUserName != ((BiliUserInfo)PublicVar.UserInfo).UName)
+					{
+						awardUserName = ((BiliUserInfo)PublicVar.UserInfo).UName;
+						RefreshTask();
+					}
+
+					SendHeart();
+				}
+				catch
+				{
+				}
+
+				Thread.Sleep(60000);
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void WriteLog(string message)
+		{
+			try
+			{
+				// The log path is a directory whose name ends in ".log"; each day gets its own
+				// "yyyy_MM_dd.LOG" file inside it.
+				string logDir = PublicConfig.LogDir + "\u554a\u880a\u5361\u7968\u7ea2\u5305.log";
+				string logFile = logDir + "/" + DateTime.Now.ToString("yyyy_MM_dd") + ".LOG";
+				if (!Directory.Exists(logDir))
+				{
+					Directory.CreateDirectory(logDir);
+				}
+
+				File.AppendAllText(logFile, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + ": " + message + "\n");
+				Debug.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + ": " + message);
+			}
+			catch
+			{
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private string HttpGet(string url)
+		{
+			RestClient val = new RestClient(url);
+			val.UserAgent = PublicConfig.HTTP_UserAgent;
+			val.ReadWriteTimeout = 15000;
+			val.Timeout = 15000;
+			Uri val2 = new Uri(url);
+			RestRequest val3 = new RestRequest(Method.GET);
+			val3.AddHeader("Content-Type", "application/x-www-form-urlencoded");
+			// Origin is built from the URL's scheme and host only, so the path and query never
+			// reach it.
+			val3.AddHeader("Origin", val2.Scheme + "://" + val2.Host);
+			// Entries without '=' throw on pair[1] and are skipped by the catch; names containing
+			// bili_jct are never sent as cookies.
+			string[] array = PublicConfig.BilibiliCookie.Split(new char[] { ';' });
+			for (int num = 0; num < array.Length; num++)
+			{
+				string text = array[num];
+				try
+				{
+					string[] pair = text.Split(new char[] { '=' });
+					if (!pair[0].Contains("bili_jct"))
+					{
+						val3.AddCookie(pair[0].Trim(), pair[1].Trim());
+					}
+				}
+				catch
+				{
+				}
+			}
+
+			IRestResponse val4 = val.Execute(val3);
+			return val4.Content;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void Sign()
+		{
+			string text = HttpGet(signUrl);
+			WriteLog("\u27b9Sings" + text);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void SendHeart()
+		{
+			string text = HttpGet(heartUrl + new Random().NextDouble().ToString());
+			WriteLog("\u24d7Gfit" + text);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void RefreshTask()
+		{
+			string text = HttpGet(taskUrl + new Random().NextDouble().ToString());
+			// On a failed parse the fields keep their previous values, and the raw reply is still
+			// logged.
+			try
+			{
+				taskStartTime = Convert.ToInt64(NewC.GetString(text, "\u671c", ",", false, 0));
+				taskEndTime = Convert.ToInt64(NewC.GetString(text, "\u865b", ",", false, 0));
+			}
+			catch
+			{
+			}
+
+			WriteLog(text);
+		}
+	}
+}

@@ -1,0 +1,1242 @@
+using System.Collections.Generic;
+using System.Windows.Forms;
+using System.Runtime.InteropServices.ComTypes;
+using System.Runtime.CompilerServices;
+
+#if highVersion
+using System.Windows;
+#endif
+
+namespace Common.lang
+{
+    public static class Zh_tw
+    {
+        public static Dictionary<string, string> Default;
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static Zh_tw()
+        {
+            InitializeModule();
+            Default = new Dictionary<string, string>
+        {
+            {
+GetString(31388)
+                ,
+GetString(31408)
+            },
+            {
+GetString(31416)
+                ,
+GetString(54822)
+            },
+            {
+GetString(31444)
+                ,
+GetString(31462)
+            },
+            {
+GetString(23996)
+                ,
+GetString(54830)
+            },
+            {
+GetString(31478)
+                ,
+GetString(31502)
+            },
+            {
+GetString(31510)
+                ,
+GetString(54838)
+            },
+            {
+GetString(31556)
+                ,
+GetString(54846)
+            },
+            {
+GetString(31614)
+                ,
+GetString(31650)
+            },
+            {
+GetString(31658)
+                ,
+GetString(82632)
+            },
+            {
+GetString(31722)
+                ,
+GetString(82644)
+            },
+            {
+GetString(31782)
+                ,
+GetString(82658)
+            },
+            {
+GetString(31846)
+                ,
+GetString(82670)
+            },
+            {
+GetString(31914)
+                ,
+GetString(82682)
+            },
+            {
+GetString(31978)
+                ,
+GetString(82708)
+            },
+            {
+GetString(32014)
+                ,
+GetString(54912)
+            },
+            {
+GetString(32060)
+                ,
+GetString(82724)
+            },
+            {
+GetString(32176)
+                ,
+GetString(82804)
+            },
+            {
+GetString(32342)
+                ,
+GetString(82916)
+            },
+            {
+GetString(32420)
+                ,
+GetString(82932)
+            },
+            {
+GetString(32514)
+                ,
+GetString(82994)
+            },
+            {
+GetString(32584)
+                ,
+GetString(83010)
+            },
+            {
+GetString(32696)
+                ,
+GetString(55152)
+            },
+            {
+GetString(32788)
+                ,
+GetString(83050)
+            },
+            {
+GetString(32860)
+                ,
+GetString(48858)
+            },
+            {
+GetString(32924)
+                ,
+GetString(83060)
+            },
+            {
+GetString(32994)
+                ,
+GetString(83072)
+            },
+            {
+GetString(33064)
+                ,
+GetString(83084)
+            },
+            {
+GetString(33130)
+                ,
+GetString(83096)
+            },
+            {
+GetString(33224)
+                ,
+GetString(83110)
+            },
+            {
+GetString(33318)
+                ,
+GetString(83124)
+            },
+            {
+GetString(33408)
+                ,
+GetString(23996)
+            },
+            {
+GetString(33478)
+                ,
+GetString(83138)
+            },
+            {
+GetString(33576)
+                ,
+GetString(83178)
+            },
+            {
+GetString(33674)
+                ,
+GetString(83214)
+            },
+            {
+GetString(33732)
+                ,
+GetString(83226)
+            },
+            {
+GetString(33814)
+                ,
+GetString(83270)
+            },
+            {
+GetString(33890)
+                ,
+GetString(55334)
+            },
+            {
+GetString(33960)
+                ,
+GetString(83302)
+            },
+            {
+GetString(34080)
+                ,
+GetString(55350)
+            },
+            {
+GetString(34130)
+                ,
+GetString(55358)
+            },
+            {
+GetString(34182)
+                ,
+GetString(55366)
+            },
+            {
+GetString(34236)
+                ,
+GetString(34280)
+            },
+            {
+GetString(34288)
+                ,
+GetString(83368)
+            },
+            {
+GetString(34338)
+                ,
+GetString(83380)
+            },
+            {
+GetString(34446)
+                ,
+GetString(83448)
+            },
+            {
+GetString(34542)
+                ,
+GetString(83500)
+            },
+            {
+GetString(34626)
+                ,
+GetString(83536)
+            },
+            {
+GetString(34702)
+                ,
+GetString(83564)
+            },
+            {
+GetString(34794)
+                ,
+GetString(83606)
+            },
+            {
+GetString(34884)
+                ,
+GetString(83632)
+            },
+            {
+GetString(34954)
+                ,
+GetString(83646)
+            },
+            {
+GetString(35056)
+                ,
+GetString(83674)
+            },
+            {
+GetString(35152)
+                ,
+GetString(83722)
+            },
+            {
+GetString(35244)
+                ,
+GetString(83774)
+            },
+            {
+GetString(35328)
+                ,
+GetString(55754)
+            },
+            {
+GetString(35394)
+                ,
+GetString(83806)
+            },
+            {
+GetString(35462)
+                ,
+GetString(83830)
+            },
+            {
+GetString(35528)
+                ,
+GetString(83846)
+            },
+            {
+GetString(35648)
+                ,
+GetString(83908)
+            },
+            {
+GetString(35800)
+                ,
+GetString(84002)
+            },
+            {
+GetString(35866)
+                ,
+GetString(84020)
+            },
+            {
+GetString(35962)
+                ,
+GetString(84062)
+            },
+            {
+GetString(36024)
+                ,
+GetString(84078)
+            },
+            {
+GetString(36098)
+                ,
+GetString(84096)
+            },
+            {
+GetString(36178)
+                ,
+GetString(84116)
+            },
+            {
+GetString(36480)
+                ,
+GetString(84350)
+            },
+            {
+GetString(36530)
+                ,
+GetString(36580)
+            },
+            {
+GetString(36592)
+                ,
+GetString(36642)
+            },
+            {
+GetString(36654)
+                ,
+GetString(36704)
+            },
+            {
+GetString(36722)
+                ,
+GetString(36772)
+            },
+            {
+GetString(36782)
+                ,
+GetString(36832)
+            },
+            {
+GetString(36844)
+                ,
+GetString(84362)
+            },
+            {
+GetString(36920)
+                ,
+GetString(84376)
+            },
+            {
+GetString(36994)
+                ,
+GetString(84394)
+            },
+            {
+GetString(37082)
+                ,
+GetString(84430)
+            },
+            {
+GetString(37170)
+                ,
+GetString(84456)
+            },
+            {
+GetString(37282)
+                ,
+GetString(84492)
+            },
+            {
+GetString(37378)
+                ,
+GetString(84492)
+            },
+            {
+GetString(37466)
+                ,
+GetString(37552)
+            },
+            {
+GetString(37560)
+                ,
+GetString(37642)
+            },
+            {
+GetString(37650)
+                ,
+GetString(84500)
+            },
+            {
+GetString(37742)
+                ,
+GetString(84508)
+            },
+            {
+GetString(37852)
+                ,
+GetString(84522)
+            },
+            {
+GetString(37946)
+                ,
+GetString(84534)
+            },
+            {
+GetString(38056)
+                ,
+GetString(84548)
+            },
+            {
+GetString(38164)
+                ,
+GetString(84562)
+            },
+            {
+GetString(38306)
+                ,
+GetString(38342)
+            },
+            {
+GetString(38354)
+                ,
+GetString(84638)
+            },
+            {
+GetString(38418)
+                ,
+GetString(56064)
+            },
+            {
+GetString(38488)
+                ,
+GetString(84664)
+            },
+            {
+GetString(38918)
+                ,
+GetString(38966)
+            },
+            {
+GetString(38980)
+                ,
+GetString(56100)
+            },
+            {
+GetString(39052)
+                ,
+GetString(54822)
+            },
+            {
+GetString(39098)
+                ,
+GetString(56122)
+            },
+            {
+GetString(39158)
+                ,
+GetString(84892)
+            },
+            {
+GetString(39228)
+                ,
+GetString(84910)
+            },
+            {
+GetString(39316)
+                ,
+GetString(84940)
+            },
+            {
+GetString(39682)
+                ,
+GetString(85280)
+            },
+            {
+GetString(39742)
+                ,
+GetString(85304)
+            },
+            {
+GetString(39870)
+                ,
+GetString(85376)
+            },
+            {
+GetString(39940)
+                ,
+GetString(85388)
+            },
+            {
+GetString(40018)
+                ,
+GetString(85422)
+            },
+            {
+GetString(40082)
+                ,
+GetString(85434)
+            },
+            {
+GetString(40182)
+                ,
+GetString(85500)
+            },
+            {
+GetString(40266)
+                ,
+GetString(85538)
+            },
+            {
+GetString(40614)
+                ,
+GetString(85842)
+            },
+            {
+GetString(40666)
+                ,
+GetString(85852)
+            },
+            {
+GetString(40990)
+                ,
+GetString(86132)
+            },
+            {
+GetString(41148)
+                ,
+GetString(86236)
+            },
+            {
+GetString(41294)
+                ,
+GetString(86334)
+            },
+            {
+GetString(41382)
+                ,
+GetString(86350)
+            },
+            {
+GetString(41548)
+                ,
+GetString(86458)
+            },
+            {
+GetString(41636)
+                ,
+GetString(86458)
+            },
+            {
+GetString(41678)
+                ,
+GetString(86508)
+            },
+            {
+GetString(86732)
+                ,
+GetString(86792)
+            },
+            {
+GetString(42086)
+                ,
+GetString(86866)
+            },
+            {
+GetString(42152)
+                ,
+GetString(86884)
+            },
+            {
+GetString(42310)
+                ,
+GetString(87000)
+            },
+            {
+GetString(42380)
+                ,
+GetString(87028)
+            },
+            {
+GetString(42440)
+                ,
+GetString(87042)
+            },
+            {
+GetString(42496)
+                ,
+GetString(87054)
+            },
+            {
+GetString(42568)
+                ,
+GetString(87070)
+            },
+            {
+GetString(42642)
+                ,
+GetString(87086)
+            },
+            {
+GetString(42784)
+                ,
+GetString(87182)
+            },
+            {
+GetString(42888)
+                ,
+GetString(87236)
+            },
+            {
+GetString(43024)
+                ,
+GetString(87300)
+            },
+            {
+GetString(43094)
+                ,
+GetString(87326)
+            },
+            {
+GetString(43212)
+                ,
+GetString(87408)
+            },
+            {
+GetString(43346)
+                ,
+GetString(87498)
+            },
+            {
+GetString(43406)
+                ,
+GetString(87510)
+            },
+            {
+GetString(43492)
+                ,
+GetString(43536)
+            },
+            {
+GetString(43546)
+                ,
+GetString(87552)
+            },
+            {
+GetString(43600)
+                ,
+GetString(87560)
+            },
+            {
+GetString(43654)
+                ,
+GetString(58244)
+            },
+            {
+GetString(43710)
+                ,
+GetString(87572)
+            },
+            {
+GetString(87584)
+                ,
+GetString(87628)
+            },
+            {
+GetString(43824)
+                ,
+GetString(87646)
+            },
+            {
+GetString(43906)
+                ,
+GetString(87670)
+            },
+            {
+GetString(44012)
+                ,
+GetString(87712)
+            },
+            {
+GetString(44102)
+                ,
+GetString(87746)
+            },
+            {
+GetString(44202)
+                ,
+GetString(87782)
+            },
+            {
+GetString(44294)
+                ,
+GetString(87824)
+            },
+            {
+GetString(44388)
+                ,
+GetString(44450)
+            },
+            {
+GetString(44484)
+                ,
+GetString(87862)
+            },
+            {
+GetString(44586)
+                ,
+GetString(87896)
+            },
+            {
+GetString(44662)
+                ,
+GetString(58376)
+            },
+            {
+GetString(44738)
+                ,
+GetString(87920)
+            },
+            {
+GetString(44920)
+                ,
+GetString(87998)
+            },
+            {
+GetString(44984)
+                ,
+GetString(88022)
+            },
+            {
+GetString(45114)
+                ,
+GetString(88068)
+            },
+            {
+GetString(45158)
+                ,
+GetString(58396)
+            },
+            {
+GetString(45204)
+                ,
+GetString(58408)
+            },
+            {
+GetString(45254)
+                ,
+GetString(88080)
+            },
+            {
+GetString(88094)
+                ,
+GetString(88140)
+            },
+            {
+GetString(45376)
+                ,
+GetString(88152)
+            },
+            {
+GetString(45476)
+                ,
+GetString(82632)
+            },
+            {
+GetString(45514)
+                ,
+GetString(88208)
+            },
+            {
+GetString(45552)
+                ,
+GetString(88224)
+            },
+            {
+GetString(45598)
+                ,
+GetString(88240)
+            },
+            {
+GetString(45654)
+                ,
+GetString(58536)
+            },
+            {
+GetString(45706)
+                ,
+GetString(58550)
+            },
+            {
+GetString(45762)
+                ,
+GetString(88262)
+            },
+            {
+GetString(45810)
+                ,
+GetString(88262)
+            },
+            {
+GetString(45856)
+                ,
+GetString(88270)
+            },
+            {
+GetString(45922)
+                ,
+GetString(88290)
+            },
+            {
+GetString(45992)
+                ,
+GetString(88310)
+            },
+            {
+GetString(46066)
+                ,
+GetString(88332)
+            },
+            {
+GetString(46124)
+                ,
+GetString(88358)
+            },
+            {
+GetString(46184)
+                ,
+GetString(88382)
+            },
+            {
+GetString(88408)
+                ,
+GetString(88466)
+            },
+            {
+GetString(46316)
+                ,
+GetString(88478)
+            },
+            {
+GetString(46370)
+                ,
+GetString(88490)
+            },
+            {
+GetString(46542)
+                ,
+GetString(88594)
+            },
+            {
+GetString(46584)
+                ,
+GetString(88606)
+            },
+            {
+GetString(46646)
+                ,
+GetString(88624)
+            },
+            {
+GetString(46706)
+                ,
+GetString(88640)
+            },
+            {
+GetString(46774)
+                ,
+GetString(88664)
+            },
+            {
+GetString(46822)
+                ,
+GetString(88678)
+            },
+            {
+GetString(46874)
+                ,
+GetString(88700)
+            },
+            {
+GetString(46922)
+                ,
+GetString(88718)
+            },
+            {
+GetString(46970)
+                ,
+GetString(58820)
+            },
+            {
+GetString(47014)
+                ,
+GetString(58834)
+            },
+            {
+GetString(47064)
+                ,
+GetString(88736)
+            },
+            {
+GetString(47120)
+                ,
+GetString(88752)
+            },
+            {
+GetString(47182)
+                ,
+GetString(88768)
+            },
+            {
+GetString(47238)
+                ,
+GetString(88780)
+            },
+            {
+GetString(47374)
+                ,
+GetString(47458)
+            },
+            {
+GetString(47478)
+                ,
+GetString(88858)
+            },
+            {
+GetString(47552)
+                ,
+GetString(88878)
+            },
+            {
+GetString(47620)
+                ,
+GetString(58834)
+            },
+            {
+GetString(47676)
+                ,
+GetString(88068)
+            },
+            {
+GetString(47750)
+                ,
+GetString(88890)
+            },
+            {
+GetString(47830)
+                ,
+GetString(47892)
+            },
+            {
+GetString(47904)
+                ,
+GetString(88906)
+            },
+            {
+GetString(47982)
+                ,
+GetString(88924)
+            },
+            {
+GetString(48054)
+                ,
+GetString(88934)
+            },
+            {
+GetString(48106)
+                ,
+GetString(88944)
+            },
+            {
+GetString(48188)
+                ,
+GetString(88966)
+            },
+            {
+GetString(48278)
+                ,
+GetString(55164)
+            },
+            {
+GetString(48364)
+                ,
+GetString(88988)
+            },
+            {
+GetString(48462)
+                ,
+GetString(89008)
+            },
+            {
+GetString(48524)
+                ,
+GetString(89018)
+            },
+            {
+GetString(48590)
+                ,
+GetString(89028)
+            },
+            {
+GetString(48664)
+                ,
+GetString(48718)
+            },
+            {
+GetString(48728)
+                ,
+GetString(89042)
+            },
+            {
+GetString(48796)
+                ,
+GetString(48858)
+            },
+            {
+GetString(48868)
+                ,
+GetString(89054)
+            },
+            {
+GetString(48946)
+                ,
+GetString(89072)
+            },
+            {
+GetString(49036)
+                ,
+GetString(89092)
+            },
+            {
+GetString(49108)
+                ,
+GetString(89116)
+            },
+            {
+GetString(49190)
+                ,
+GetString(89138)
+            },
+            {
+GetString(49268)
+                ,
+GetString(89162)
+            },
+            {
+GetString(49354)
+                ,
+GetString(89190)
+            },
+            {
+GetString(49444)
+                ,
+GetString(89210)
+            },
+            {
+GetString(49540)
+                ,
+GetString(89240)
+            },
+            {
+GetString(49630)
+                ,
+GetString(89268)
+            },
+            {
+GetString(49718)
+                ,
+GetString(89294)
+            },
+            {
+GetString(49804)
+                ,
+GetString(89320)
+            },
+            {
+GetString(49894)
+                ,
+GetString(89346)
+            },
+            {
+GetString(49994)
+                ,
+GetString(89384)
+            },
+            {
+GetString(50094)
+                ,
+GetString(89428)
+            },
+            {
+GetString(50256)
+                ,
+GetString(89542)
+            },
+            {
+GetString(50348)
+                ,
+GetString(89572)
+            },
+            {
+GetString(50430)
+                ,
+GetString(89594)
+            },
+            {
+GetString(50524)
+                ,
+GetString(89620)
+            },
+            {
+GetString(50648)
+                ,
+GetString(89674)
+            },
+            {
+GetString(30952)
+                ,
+GetString(89714)
+            },
+            {
+GetString(50858)
+                ,
+GetString(89810)
+            },
+            {
+GetString(51562)
+                ,
+GetString(90692)
+            },
+            {
+GetString(31022)
+                ,
+GetString(90692)
+            },
+            {
+GetString(51652)
+                ,
+GetString(90710)
+            },
+            {
+GetString(51752)
+                ,
+GetString(90746)
+            },
+            {
+GetString(31086)
+                ,
+GetString(90746)
+            },
+            {
+GetString(51854)
+                ,
+GetString(90710)
+            },
+            {
+GetString(51930)
+                ,
+GetString(90770)
+            },
+            {
+GetString(31160)
+                ,
+GetString(90848)
+            },
+            {
+GetString(52178)
+                ,
+GetString(90974)
+            },
+            {
+GetString(52318)
+                ,
+GetString(91092)
+            },
+            {
+GetString(91106)
+                ,
+GetString(91122)
+            },
+        };
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void InitializeModule()
+        {
+            hR4Je5DJpxxw3QgbAQ.isLqHX6iBmkq0uIaDw.aV09MGUza0rLU();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static dynamic GetString(int o)
+        {
+            return rbkmfB8uNhXmxBNpKN.MsnHyvqfPc3jqaSYXu.yZgf6aEweS(o);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static bool AlwaysTrue()
+        {
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static bool AlwaysFalse()
+        {
+            return false;
+        }
+    }
+}
