@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using System.IO;
-using Model;
+using Mode;
 using Newtonsoft.Json.Linq;
 using System.Diagnostics;
 using System.Windows.Forms;

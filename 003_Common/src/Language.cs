@@ -74,6 +74,13 @@ namespace Common
             }
             return data;
         }
+        /// <summary>
+        /// Named look-ups read the same tables as GetMsg.
+        /// </summary>
+        public static string Str(string Key)
+        {
+            return GetMsg(Key);
+        }
         static void loadLanguage()
         {
             try

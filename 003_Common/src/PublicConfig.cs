@@ -10,6 +10,12 @@ namespace Common
 {
     public struct PublicConfig
     {
+        // A fresh install has no config folder, and the code saves into it.
+        static PublicConfig()
+        {
+            Directory.CreateDirectory(ConfigDir);
+        }
+
         #region 文件或URL路径
 
         //公共文件目录

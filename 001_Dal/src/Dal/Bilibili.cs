@@ -8,6 +8,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using DataAccess;
 namespace Dal
 {
     public static partial class Bilibili

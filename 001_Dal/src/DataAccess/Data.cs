@@ -1,4 +1,5 @@
 using Common;
+using Dal;
 using Mode;
 using Mode.Bilibili;
 using System;

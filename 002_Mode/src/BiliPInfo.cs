@@ -1,0 +1,25 @@
+namespace Mode
+{
+    public class BiliPInfo
+    {
+        public int Av { get; set; }
+
+        public int Cid { get; set; }
+
+        public int[] Cids { get; set; }
+
+        public int AnimeCid { get; set; }
+
+        public int P { get; set; }
+
+        public int Qu { get; set; }
+
+        public string PName { get; set; }
+
+        public string Name { get; set; }
+
+        public string Provinces { get; set; }
+
+        public bool IsMp4 { get; set; }
+    }
+}

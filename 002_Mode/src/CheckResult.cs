@@ -1,0 +1,11 @@
+namespace Mode
+{
+    public class CheckResult
+    {
+        public enum CheckType
+        {
+            IsVIP,
+            IsBanground
+        }
+    }
+}
