@@ -26,7 +26,8 @@ namespace Common
             byte[] der = Convert.FromBase64String(Regex.Replace(pem, @"-----[^-]+-----|\s", ""));
             int pos = 0;
             ReadHeader(der, ref pos);
-            pos += ReadHeader(der, ref pos);
+            int algorithmLength = ReadHeader(der, ref pos);
+            pos += algorithmLength;
             ReadHeader(der, ref pos);
             pos++; // the bit string's count of unused bits
             ReadHeader(der, ref pos);

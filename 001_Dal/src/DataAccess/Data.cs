@@ -215,13 +215,12 @@ namespace DataAccess
         private static List<BiliPInfo> BuildPagesFromHtml(object o, object s)
         {
             List<BiliPInfo> r = new List<BiliPInfo>();
-            // Everything up to the first semicolon after the marker is taken as the state JSON and
-            // the semicolon is put back, so when the marker is absent the string is exactly ";"
-            // and the JSON parse below is skipped.
-            string __INITIAL_STATE__ = NewC.GetString((string)o, "window.__INITIAL_STATE__=", ";", false, 0) + ";";
+            // Everything up to the first semicolon after the marker is taken as the state JSON, so
+            // when the marker is absent the string is empty and the JSON parse below is skipped.
+            string __INITIAL_STATE__ = NewC.GetString((string)o, "window.__INITIAL_STATE__=", ";", false, 0);
 
             BiliHtmlInitialState BiliHtmlInitialState = null;
-            if(__INITIAL_STATE__ != ";")
+            if(__INITIAL_STATE__ != "")
             {
                 BiliHtmlInitialState = JsonToDictionary.JsonToObject<BiliHtmlInitialState>(__INITIAL_STATE__);
             }
