@@ -45,13 +45,10 @@ namespace Common
                 {
                     loadLanguage();
                 }
-                // Forces the fallback language setting to "zh-cn" on every call, overwriting any
-                // configured value.
-                System.Configuration.ConfigurationManager.AppSettings["Language"] = "zh-cn";
                 if (!Setting.ContainsKey(PublicConfig.Language))
                 {
                     // An unknown selected language falls straight back to the fallback table.
-                    data = Setting[(string)System.Configuration.ConfigurationManager.AppSettings["Language"]][Key].Replace(@"\\", @"\");
+                    data = Setting["zh-cn"][Key].Replace(@"\\", @"\");
                     return data;
                 }
                 else
@@ -65,7 +62,7 @@ namespace Common
                 }
                 else
                 {
-                    data = Setting[(string)System.Configuration.ConfigurationManager.AppSettings["Language"]][Key].Replace(@"\\", @"\");
+                    data = Setting["zh-cn"][Key].Replace(@"\\", @"\");
                 }
             }
             catch

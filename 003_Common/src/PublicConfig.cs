@@ -275,7 +275,7 @@ namespace Common
                 {
                     if (_bilibiliCookie == "" && File.Exists(BilibiliCookieFilePath))
                     {
-                        _bilibiliCookie = File.ReadAllText(BilibiliCookieFilePath, Encoding.UTF8);
+                        _bilibiliCookie = Aes.Decrypt_AES(File.ReadAllText(BilibiliCookieFilePath, Encoding.UTF8));
                     }
                 }
                 catch

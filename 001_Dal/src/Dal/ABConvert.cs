@@ -30,6 +30,22 @@ namespace Dal
         }
 
         /// <summary>
+        /// The public BV encoding: base-58 digits 0 to 5 stand at positions 11, 10, 3, 8, 4, 6 of
+        /// the 12-character id, and positions 2, 5, 7, 9 always hold 1, 4, 1, 7, which Add carries
+        /// as digits 6 to 9.
+        /// </summary>
+        static ABConvert()
+        {
+            charTable = "fZodR9XQDSUm21yCkr6zBqiveYah8bt4xsWpHnJE7jL5VG3guMTKNPAwcF";
+            toDigitTable = new Dictionary<char, ushort>();
+            for (ushort i = 0; i < charTable.Length; i++)
+                toDigitTable.Add(charTable[i], i);
+            toDigitIndex = new ushort[] { 11, 10, 3, 8, 4, 6, 2, 5, 7, 9 };
+            Xor = 177451812;
+            Add = 8728348608 + toDigitTable['1'] * Pow(58, 6) + toDigitTable['4'] * Pow(58, 7) + toDigitTable['1'] * Pow(58, 8) + toDigitTable['7'] * Pow(58, 9);
+        }
+
+        /// <summary>
         /// 将BV号转为av号
         /// </summary>
         /// <param name="bv">完整的BV串</param>
@@ -65,7 +81,7 @@ namespace Dal
             for (ushort i = 0; i < 10; i++)
                 result[toDigitIndex[i] - 2] = charTable[System.Convert.ToInt32(av / (Pow(58, i)) % 58)];
 
-            return $"BV1{new string(result)}";
+            return $"BV{new string(result)}";
         }
 
         /// <summary>

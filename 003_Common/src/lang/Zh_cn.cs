@@ -32,6 +32,10 @@ namespace Common.lang
         {
             Default = new Dictionary<String, String>()
             {
+                { "DiskSpaceNotEnough", "磁盘空间不足" },
+                { "ConvertIncomplete", "转换不完整：总长 {total}，只转换了 {current}" },
+                { "Tv_Error_1", "TV 接口返回错误 1" },
+                { "Tv_Error_2", "TV 接口返回错误 2" },
                 { "SortAccend", "正序" },
                 { "SortDescend", "倒序" },
                 { "SortPattern", "添加时间/设备ID -> 按列" },
