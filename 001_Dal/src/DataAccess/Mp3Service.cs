@@ -16,7 +16,7 @@ namespace DataAccess
 				// The secret key goes only into the hashed sign and is never placed in the query
 				// string itself.
 				string _sign=NewC.GetMd5(string.Format("appID={0}&MP3_ID={1}&timestamp={2}&sk={3}", PublicConfig.AppID, Cid, _scrict, PublicConfig.SK),false);
-				string _sign22 = NewC.GET_HTTP(string.Format("{0}://mp3.service.example" + "/lhb.aspx?appID={1}&timestamp={3}&sign={4}&MP3_ID={2}", new object[] { PublicConfig.HttpProt, PublicConfig.AppID, Cid, _scrict, _sign}),"", false);
+				string _sign22 = NewC.GET_HTTP(string.Format("{0}mp3.service.example" + "/lhb.aspx?appID={1}&timestamp={3}&sign={4}&MP3_ID={2}", new object[] { PublicConfig.HttpProt, PublicConfig.AppID, Cid, _scrict, _sign}),"", false);
 				Dictionary<string, object> dictionary = JsonToDictionary.JsonToObject<Dictionary<string, object>>(_sign22);
 				ReturnData result = new ReturnData();
 				result.Code = Convert.ToInt32(dictionary["Code"]);
@@ -60,7 +60,7 @@ namespace DataAccess
 				return;
 			}
 			PublicConfig.analysisClickList.Add(_key);
-			NewC.POST_HTTP(PublicConfig.HttpProt + "://stats.service.example/app/api", string.Format("Tip=IP&IP={0}&CID={1}", _CID, _Type), "", false);
+			NewC.POST_HTTP(PublicConfig.HttpProt + "stats.service.example/app/api", string.Format("Tip=IP&IP={0}&CID={1}", _CID, _Type), "", false);
 		}
 	}
 }

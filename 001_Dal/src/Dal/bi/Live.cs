@@ -25,6 +25,8 @@ namespace Dal.bi
 
 		private string signUserName;
 
+		private readonly object logLock = new object();
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Live()
 		{
@@ -119,7 +121,12 @@ namespace Dal.bi
 					Directory.CreateDirectory(logDir);
 				}
 
-				File.AppendAllText(logFile, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + ": " + message + "\n");
+				// The sign and award loops log from two threads: one append at a time, or the file
+				// is in use and the line is lost.
+				lock (logLock)
+				{
+					File.AppendAllText(logFile, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + ": " + message + "\n");
+				}
 				Debug.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + ": " + message);
 			}
 			catch
