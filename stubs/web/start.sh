@@ -10,7 +10,7 @@ state=$here/state
 port=${WEB_STANDIN_PORT:-18118}
 mkdir -p "$state"
 if [ ! -f "$state/standin.pfx" ]; then
-  openssl req -x509 -newkey rsa:2048 -nodes -days 365 -subj "/CN=Web stand-in CA" \
+  openssl req -x509 -newkey rsa:2048 -nodes -days 365 -subj "/CN=Web stand-in CA $(date +%s%N)" \
     -keyout "$state/ca.key" -out "$state/ca.pem" 2>/dev/null
   openssl req -newkey rsa:2048 -nodes -subj "/CN=web stand-in" \
     -keyout "$state/standin.key" -out "$state/standin.csr" 2>/dev/null
