@@ -57,6 +57,8 @@ public static class WebStandIn
         public Dictionary<string, string> Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
     }
 
+    // One connection: plain proxy requests, or a CONNECT tunnel and the requests inside it, until
+    // the client closes it.
     private static void Serve(TcpClient client)
     {
         try
@@ -64,44 +66,52 @@ public static class WebStandIn
             using (client)
             {
                 Stream stream = client.GetStream();
-                Request request = Read(stream);
-                string host, pathAndQuery;
-                if (request.Method == "CONNECT")
+                string tunnelHost = null;
+                while (true)
                 {
-                    host = request.Target.Split(':')[0];
+                    Request request = Read(stream);
+                    string host, pathAndQuery;
+                    if (request.Method == "CONNECT")
+                    {
+                        tunnelHost = request.Target.Split(':')[0];
+                        if (!Hosts.Contains(tunnelHost))
+                        {
+                            Write(stream, 502, "text/plain", "no such host here");
+                            return;
+                        }
+                        byte[] established = Encoding.ASCII.GetBytes("HTTP/1.1 200 Connection established\r\n\r\n");
+                        stream.Write(established, 0, established.Length);
+                        SslStream ssl = new SslStream(stream);
+                        ssl.AuthenticateAsServer(certificate, false, SslProtocols.Tls12, false);
+                        stream = ssl;
+                        continue;
+                    }
+                    if (tunnelHost != null)
+                    {
+                        host = tunnelHost;
+                        pathAndQuery = request.Target;
+                    }
+                    else
+                    {
+                        Uri uri = new Uri(request.Target);
+                        host = uri.Host;
+                        pathAndQuery = uri.PathAndQuery;
+                    }
                     if (!Hosts.Contains(host))
                     {
                         Write(stream, 502, "text/plain", "no such host here");
-                        return;
+                        continue;
                     }
-                    byte[] established = Encoding.ASCII.GetBytes("HTTP/1.1 200 Connection established\r\n\r\n");
-                    stream.Write(established, 0, established.Length);
-                    SslStream ssl = new SslStream(stream);
-                    ssl.AuthenticateAsServer(certificate, false, SslProtocols.Tls12, false);
-                    stream = ssl;
-                    request = Read(stream);
-                    pathAndQuery = request.Target;
+                    int status = 200;
+                    string type = "application/json";
+                    string body = Answer(host, pathAndQuery, request, ref status, ref type);
+                    Write(stream, status, type, body);
                 }
-                else
-                {
-                    Uri uri = new Uri(request.Target);
-                    host = uri.Host;
-                    pathAndQuery = uri.PathAndQuery;
-                }
-                if (!Hosts.Contains(host))
-                {
-                    Write(stream, 502, "text/plain", "no such host here");
-                    return;
-                }
-                int status = 200;
-                string type = "application/json";
-                string body = Answer(host, pathAndQuery, request, ref status, ref type);
-                Write(stream, status, type, body);
             }
         }
         catch (IOException)
         {
-            // The client went away.
+            // The client closed the connection.
         }
         catch (Exception ex)
         {
@@ -142,7 +152,7 @@ public static class WebStandIn
     private static void Write(Stream stream, int status, string type, string body)
     {
         byte[] content = Encoding.UTF8.GetBytes(body);
-        string head = string.Format("HTTP/1.1 {0} {1}\r\nContent-Type: {2}; charset=utf-8\r\nContent-Length: {3}\r\nConnection: close\r\n\r\n",
+        string head = string.Format("HTTP/1.1 {0} {1}\r\nContent-Type: {2}; charset=utf-8\r\nContent-Length: {3}\r\n\r\n",
             status, status == 200 ? "OK" : status == 404 ? "Not Found" : status == 403 ? "Forbidden" : "Bad Gateway", type, content.Length);
         byte[] bytes = Encoding.ASCII.GetBytes(head).Concat(content).ToArray();
         stream.Write(bytes, 0, bytes.Length);
