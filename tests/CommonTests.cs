@@ -44,6 +44,22 @@ public class CommonTests
     }
 
     [Fact]
+    public void GetStringCutsBetweenMarkers()
+    {
+        string text = "a[1]b[2]c";
+        Assert.Equal("1", NewC.GetString(text, "[", "]", false, 0));
+        Assert.Equal("2", NewC.GetString(text, "[", "]", false, 2));
+        Assert.Equal("[1]", NewC.GetString(text, "[", "]", true, 0));
+        Assert.Equal("a[1", NewC.GetString(text, "", "]", false, 0));
+        Assert.Equal("2]c", NewC.GetString(text, "b[", "", false, 0));
+        Assert.Equal("", NewC.GetString(text, "<", "]", false, 0));
+        Assert.Equal("", NewC.GetString(text, "[", ">", false, 0));
+        Assert.Equal("[2]", NewC.GetLastString(text, "[", "]", true, 0));
+        Assert.Equal("台灣", NewC.GetProvinces("番剧（僅限台灣地區）"));
+        Assert.Equal("", NewC.GetProvinces("番剧"));
+    }
+
+    [Fact]
     public void HistoryKeepsTheNewestHundredInOrderAndSavesThem()
     {
         History.DeleteAllHistory();
