@@ -5,6 +5,7 @@ cd "$(dirname "$0")"
 export MONO_IOMAP=all
 dotnet build Backend.slnx -nologo -v q
 out=tests/bin/Debug/net48
+rm -f "$out/results.xml"
 # The runner runs from its copy in the output folder, so that Application.StartupPath is that
 # folder, with the web stand-in started.
 stubs/web/start.sh mono "$out/xunit.console.exe" "$out/Tests.dll" -noshadow -xml "$out/results.xml" || true
