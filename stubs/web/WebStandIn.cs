@@ -192,11 +192,8 @@ public static class WebStandIn
             default:
                 if (path == "/ffmpegmd5.txt")
                 {
-                    using (MD5 md5 = MD5.Create())
-                    {
-                        type = "text/plain";
-                        return string.Concat(md5.ComputeHash(File.ReadAllBytes(ffmpegFile)).Select(b => b.ToString("x2")));
-                    }
+                    type = "text/plain";
+                    return Md5Hex(File.ReadAllBytes(ffmpegFile));
                 }
                 status = 404;
                 return "";
@@ -254,16 +251,19 @@ public static class WebStandIn
         }
     }
 
+    private static string Md5Hex(byte[] data)
+    {
+        using (MD5 md5 = MD5.Create())
+        {
+            return string.Concat(md5.ComputeHash(data).Select(b => b.ToString("x2")));
+        }
+    }
+
     private static string Mp3(System.Collections.Specialized.NameValueCollection query)
     {
         string sk = File.ReadAllText(Path.Combine(dataFolder, "sk.txt")).Trim();
-        string expected;
-        using (MD5 md5 = MD5.Create())
-        {
-            string text = string.Format("appID={0}&MP3_ID={1}&timestamp={2}&sk={3}", query["appID"], query["MP3_ID"], query["timestamp"], sk);
-            expected = string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
-        }
-        if (query["sign"] != expected)
+        string text = string.Format("appID={0}&MP3_ID={1}&timestamp={2}&sk={3}", query["appID"], query["MP3_ID"], query["timestamp"], sk);
+        if (query["sign"] != Md5Hex(Encoding.UTF8.GetBytes(text)))
         {
             return "{\"Code\":403,\"Msg\":\"bad sign\",\"Data\":\"\"}";
         }
