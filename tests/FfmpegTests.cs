@@ -35,6 +35,15 @@ public class FfmpegTests
         Assert.False(job.isError, job.errStr);
         Assert.Contains("mp4", Tools.Run("ffprobe", "-v error -show_entries format=format_name -of csv=p=0 \"" + path + "\""));
         Assert.False(File.Exists(path + ".tmp"));
+
+        string broken = Path.Combine(folder, "broken.mp4");
+        File.WriteAllText(broken, "not a video");
+        FormatMp4 failed = new FormatMp4(broken);
+        failed.Start();
+        Tools.WaitFor(() => failed.isComplete);
+
+        Assert.True(failed.isError);
+        Assert.Equal("not a video", File.ReadAllText(broken));
     }
 
     [Fact]
@@ -49,6 +58,13 @@ public class FfmpegTests
 
         Assert.False(job.isError, job.errStr);
         Assert.Equal(2, Duration(mp3), 0);
+
+        // The output is held against the source's length: 2 seconds of sound in a 10 second video.
+        GenMp3File shortJob = new GenMp3File(Make("short.mp4", "-f lavfi -i testsrc=duration=10:size=160x120:rate=10 " + Audio), Path.Combine(folder, "out", "short.mp3"));
+        shortJob.Start();
+        Tools.WaitFor(() => shortJob.isComplete);
+
+        Assert.True(shortJob.isError);
     }
 
     [Fact]
@@ -75,5 +91,30 @@ public class FfmpegTests
 
         Assert.False(streams.isError, streams.errStr);
         Assert.Equal("audio\nvideo", string.Join("\n", new SortedSet<string>(Tools.Run("ffprobe", "-v error -show_entries stream=codec_type -of csv=p=0 \"" + both + "\"").Split(new[] { '\n' }, System.StringSplitOptions.RemoveEmptyEntries))));
+
+        // ffmpeg fails on a part that is no video: an error, and the target already there stays.
+        string text = Path.Combine(folder, "text.mp4");
+        File.WriteAllText(text, "not a video");
+        string third = Make("p3.mp4", Video + " " + Audio);
+        MergeVideo failed = new MergeVideo(new List<string> { text, third }, joined);
+        failed.Start();
+        Tools.WaitFor(() => failed.isExit || failed.isError);
+
+        Assert.True(failed.isError);
+        Assert.Equal(4, Duration(joined), 0);
+        Assert.True(File.Exists(text) && File.Exists(third));
+    }
+
+    [Fact]
+    public void FlvToMp4KeepsTheSourceWhenTheConversionFails()
+    {
+        string flv = Make("clip.flv", Video);
+
+        FlvToMp4 job = new FlvToMp4(flv);
+        job.Start();
+        Tools.WaitFor(() => job.isComplete);
+
+        Assert.True(job.isError);
+        Assert.True(File.Exists(flv));
     }
 }

@@ -62,10 +62,8 @@ namespace Common
                 {
                     DownListInfoList_.Add(Info);
                 }
+                DownListInfoToSave();
             }
-            // The save runs outside the lock, so it can write while another caller is changing the
-            // list.
-            DownListInfoToSave();
         }
         //删除任务
         public static void Del(Mode.JJDownInfo Info)

@@ -45,6 +45,7 @@ namespace Common
                 proc.Start();//启动程序
                 // Blocks the calling thread until the converter exits.
                 proc.WaitForExit();
+                proc.Dispose();
             }
             catch (System.Exception)
             {

@@ -114,7 +114,7 @@ namespace Common
         public static readonly string UnzipUrlPath = @"http://update.example/unzip.txt?rand=" + RandomMinute;
 
         //检测FFmepg文件的MD5值
-        public static readonly string FFMPEGFileMD5Url = @"http://update.example/ffmpegmd5.txt?rand=" + RandomMinute;
+        public static readonly string FFMPEGFileMD5Url = @"https://update.example/ffmpegmd5.txt?rand=" + RandomMinute;
 
         //Danmu2Ass控制台程序
         public static readonly string Danmu2AssFilePath = OrderExeDir + @"\Danmu2Ass.exe";//弹幕转换Ass字幕的程序路径
@@ -258,7 +258,7 @@ namespace Common
         public static int CloseFIPSFileLength = 11264;
 
         //FIPS检测URL
-        public static string CloseFIPSUrl = MicrosoftScriptingMetadataUrlPath = @"http://update.example/processfips.exe?rand=" + new System.Random().NextDouble().ToString();
+        public static string CloseFIPSUrl = @"https://update.example/processfips.exe?rand=" + new System.Random().NextDouble().ToString();
 
 
         /// <summary>
@@ -411,8 +411,8 @@ namespace Common
         /// </summary>
         public static Dictionary<string, string> QA_AutoRepairDown = new Dictionary<string, string>()
         {
-            { "N0x6[8398], The content-length header was found too late. It is too late", @"http://update.example/aria2-file.gz?rand=" + Random },
-            { "N0x9[8916], memory allocation failed", @"http://update.example/processfips.exe?rand=" + Random }
+            { "N0x6[8398], The content-length header was found too late. It is too late", @"https://update.example/aria2-file.gz?rand=" + Random },
+            { "N0x9[8916], memory allocation failed", @"https://update.example/processfips.exe?rand=" + Random }
         };
 
         /// <summary>

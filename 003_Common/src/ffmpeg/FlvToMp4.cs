@@ -34,9 +34,9 @@ namespace Common.ffmpeg
 		public FlvToMp4(string fromFilePath)
 		{
 			inputFile = fromFilePath;
-			// The output path is the input path with its extension removed, then a fixed suffix
-			// appended, so it sits in the same directory as the source.
-			outputFile = fromFilePath.Replace(new FileInfo(fromFilePath).Extension, string.Empty) + "1F5B442F634E4ECF72FE4A5BA596681C";
+			// The output path is the input path with its extension removed from the end, then a
+			// fixed suffix appended, so it sits in the same directory as the source.
+			outputFile = fromFilePath.Remove(fromFilePath.Length - new FileInfo(fromFilePath).Extension.Length) + "1F5B442F634E4ECF72FE4A5BA596681C";
 		}
 
 		private string GetPrintParam(IEnumerable<string> parms)
@@ -78,7 +78,10 @@ namespace Common.ffmpeg
 				thread.IsBackground = true;
 				thread.Start();
 				ffmpeg.WaitForExit();
+				int exitCode = ffmpeg.ExitCode;
 				ffmpeg.Close();
+				// A failed conversion is an error, and the source stays.
+				if (exitCode != 0) throw new Exception("ffmpeg: " + exitCode);
 				Finish();
 			}
 			catch (Exception ex)

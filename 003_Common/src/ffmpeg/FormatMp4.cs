@@ -108,14 +108,22 @@ namespace Common.ffmpeg
                 // redirected stream keeps being drained until the process exits.
                 readThread.Start();
                 process.WaitForExit();
+                int exitCode = this.process.ExitCode;
                 this.process.Close();
+                if (exitCode != 0) throw new Exception("ffmpeg: " + exitCode);
                 // This can also be reached from ReadProgress, and the isComplete check makes the
                 // second call return without doing anything.
                 P_Threadwork();
             }
             catch (Exception ex)
             {
-                // Setting isComplete as well ends the ReadProgress loop.
+                // The source goes back to its own path, over any partial output. Setting
+                // isComplete as well ends the ReadProgress loop.
+                if (File.Exists(this.tempFilepath))
+                {
+                    File.Delete(this.filepath);
+                    File.Move(this.tempFilepath, this.filepath);
+                }
                 this.isComplete = (this.isError = true);
                 this.errStr = ex.Message;
             }
@@ -137,7 +145,7 @@ namespace Common.ffmpeg
                     matchCollection = Regex.Matches(text.ToLower(), "time=(?<time>.*?)bitrate");
                     if (matchCollection.Count > 0)
                     {
-                        long num3 = this.ParseTime(matchCollection[0].Groups[2].Value);
+                        long num3 = this.ParseTime(matchCollection[0].Groups[1].Value);
                         // When duration is still 0, the float division gives Infinity or NaN
                         // rather than throwing.
                         this.progress = ((float)num3 / (float)this.duration) * 100f;  //进度条
@@ -179,7 +187,7 @@ namespace Common.ffmpeg
         {
             o = "2016-12-01 " + o;
             DateTime dateTime = Convert.ToDateTime(o);
-            return NewC.ConvertDateTimeInt(dateTime.AddHours(8.0));
+            return (long)dateTime.TimeOfDay.TotalSeconds;
         }
     }
 }

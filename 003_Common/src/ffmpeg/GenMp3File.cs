@@ -55,9 +55,11 @@ namespace Common.ffmpeg
                 thread.IsBackground = true;
                 thread.Start();
                 this.process.WaitForExit();//等待转换完成
+                thread.Join();
                 this.process.Close();//关闭资源
                 long fileLength = 0;
-                // CheckFile reuses the same Process object to probe the finished output file.
+                // CheckFile reuses the same Process object to probe the finished output file,
+                // once the progress thread has read all of the conversion's output.
                 if (CheckFile(out fileLength))
                 {
                     this.progress = 100;
@@ -78,13 +80,14 @@ namespace Common.ffmpeg
         }
         private void GetProgress()
         {
-            // The loop stops once Convert sets isComplete. ReadLine blocks until the converter
-            // writes a line.
+            // The loop stops at the end of the converter's output, or once Convert sets
+            // isComplete. ReadLine blocks until the converter writes a line.
             while (!isComplete)
             {
                 try
                 {
                     string outPutStr = this.process.StandardError.ReadLine();
+                    if (outPutStr == null) break;
                     // The Duration line from the source header sets totalLength, the denominator
                     // for progress and for the length check.
                     MatchCollection vmat = Regex.Matches(outPutStr.ToLower(), @"duration:(?<duration>.*?),");
@@ -96,7 +99,7 @@ namespace Common.ffmpeg
                     vmat = Regex.Matches(outPutStr.ToLower(), @"time=(?<time>\d{2}:\d{2}:\d{2}.\d{2})");
                     if (vmat.Count > 0)
                     {
-                        long time = GetTime(vmat[0].Groups[2].Value);
+                        long time = GetTime(vmat[0].Groups[1].Value);
                         this.progress = (float) time / (float) this.totalLength * 100;
                         this.progressStr = $"已转换 {time}，总共 {this.totalLength}，进度{this.progress}";
                     }
@@ -141,8 +144,9 @@ namespace Common.ffmpeg
                 this.process.StartInfo.CreateNoWindow = true;
                 this.process.StartInfo.RedirectStandardError = true;
                 this.process.Start();
-                this.process.WaitForExit();
+                // The details are read before the wait, so a long print can't fill the pipe.
                 outPutStr = this.process.StandardError.ReadToEnd();
+                this.process.WaitForExit();
 
                 MatchCollection vmat = Regex.Matches(outPutStr.ToLower(), @"duration:(?<duration>.*?),");
                 return (vmat.Count > 0) ? GetTime(vmat[0].Groups[1].Value) : 0;
@@ -153,11 +157,11 @@ namespace Common.ffmpeg
         }
         private long GetTime(string time)
         {
-            // A fixed date is prefixed so the time-of-day string parses as a DateTime. The date is
-            // the same on every call.
+            // A fixed date is prefixed so the time-of-day string parses as a DateTime; the length
+            // is its time of day, in seconds.
             time = $"2020-10-10 {time}";
             DateTime tt = System.Convert.ToDateTime(time);
-            return NewC.ConvertDateTimeInt(tt.AddHours(8));
+            return (long)tt.TimeOfDay.TotalSeconds;
         }
     }
 }

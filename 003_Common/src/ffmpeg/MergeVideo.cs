@@ -153,10 +153,11 @@ namespace Common.ffmpeg
                 Thread thread = new Thread(IsError);
                 thread.IsBackground = true;
                 thread.Start();
-                // Complete() may already have run from the reader thread. Its isComplete check
-                // makes this second call a no-op.
+                // Complete() runs once ffmpeg has ended; a failed run is an error and moves nothing.
                 p.WaitForExit();//阻塞等待
+                int exitCode = p.ExitCode;
                 p.Close();
+                if (exitCode != 0) throw new Exception("ffmpeg: " + exitCode);
                 Complete();
             }
             catch (Exception ex)
@@ -196,6 +197,7 @@ namespace Common.ffmpeg
                     thread.IsBackground = true;
                     thread.Start();
                     p.WaitForExit();//阻塞等待
+                    int exitCode = p.ExitCode;
                     p.Close();
                     // An empty output is retried up to 5 times, so ffmpeg runs at most 6 times.
                     // The -y flag lets each rerun overwrite the previous empty temp file.
@@ -204,6 +206,7 @@ namespace Common.ffmpeg
                         retry++;
                         continue;
                     }
+                    if (exitCode != 0) throw new Exception("ffmpeg: " + exitCode);
                     Complete();
                 }
                 catch (Exception ex)
@@ -220,26 +223,16 @@ namespace Common.ffmpeg
         /// </summary>
         void IsError()
         {//正则解析，获取时长、时间戳
-            // The reader stops once Complete() has set isComplete, whether that came from this
-            // thread or from the worker thread.
+            // The reader stops once the worker thread has set isComplete.
             while (!isComplete)
             {
                 try
                 {
                     string data = p.StandardError.ReadLine();
                     data = data.ToLower();//大写转小写
-                    // Lines are lower-cased first, so the patterns only need lower-case forms.
-                    MatchCollection mcr = Regex.Matches(data, "time=(.+?) ");
-                    if (mcr.Count == 0)
-                    {
-                        // A line matching the pattern "digits x digits" is taken as the end of the
-                        // run and triggers Complete().
-                        mcr = Regex.Matches(data, "([0-9]{2,})x([0-9]{1,})");
-                        if (mcr.Count > 0)
-                        {
-                            Complete();
-                        }
-                    }
+                    // Lines are lower-cased first, so the patterns only need lower-case forms. The
+                    // size written so far, in KB, is measured against length.
+                    MatchCollection mcr = Regex.Matches(data, "size= *([0-9]+)ki?b");
                     if (mcr.Count > 0)
                     {
                         Match timeMatch = mcr[0];
@@ -252,10 +245,6 @@ namespace Common.ffmpeg
 
                         progressStr = string.Format("{0}转换总大小{1}，进度{2}", l, length, progress);
                         Debug.WriteLine(progressStr);
-                        if (mcr[0].ToString().Contains("x"))
-                        {
-                            Complete();
-                        }
                     }
                 }
                 catch { }
@@ -268,8 +257,7 @@ namespace Common.ffmpeg
         /// </summary>
         private void Complete()
         {
-            // Complete() is reached from both the worker thread and the reader thread. The flag
-            // lets only the first call do the move.
+            // Complete() is reached from the worker thread once ffmpeg has ended well.
             if (isComplete)
             {
                 return;
