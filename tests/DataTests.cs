@@ -31,6 +31,22 @@ public class DataTests
         BiliVideo video = Data.ParseData(html, 43);
 
         Assert.Equal(new[] { "31 1>intro", "32 2>end" }, video.DownLoadData.Select(p => p.Cid + " " + p.PName));
+
+        html = html.Replace("intro", "intro; part one");
+        Assert.Equal("31 1>intro; part one", Data.ParseData(html, 43).DownLoadData[0].Cid + " " + Data.ParseData(html, 43).DownLoadData[0].PName);
+    }
+
+    [Fact]
+    public void ParseDataFallsBackFromTheStateToThePageText()
+    {
+        string episodes = "<html><script>window.__INITIAL_STATE__={\"epList\":[{\"cid\":41,\"index\":\"1\",\"index_title\":\"first\"},{\"cid\":42,\"index\":\"2\",\"index_title\":\"second\"}]};(function(){})</script>videoid:55,</html>";
+        Assert.Equal(new[] { "41 1>first", "42 2>second" }, Data.ParseData(episodes, 44).DownLoadData.Select(p => p.Cid + " " + p.PName));
+
+        string single = "<html><script>var page={videoid:55,title:1}</script></html>";
+        Assert.Equal(new[] { "55 1" }, Data.ParseData(single, 45).DownLoadData.Select(p => p.Cid + " " + p.P));
+
+        string producer = "<html><span>制作人</span><strong class=\"v-hp-title\">Studio</strong><script>var page={videoid:56,title:1}</script></html>";
+        Assert.Equal(new[] { "56 Studio" }, Data.ParseData(producer, 46).DownLoadData.Select(p => p.Cid + " " + p.PName));
     }
 
     [Fact]

@@ -36,8 +36,9 @@ public class StandInTests
 
         new Live().Start();
 
-        Tools.WaitFor(() => File.Exists(log) && File.ReadAllText(log).Contains("\u27b9Sings") && File.ReadAllText(log).Contains("\u24d7Gfit"), 30);
+        Tools.WaitFor(() => File.Exists(log) && File.ReadAllText(log).Contains("\u27b9Sings") && File.ReadAllText(log).Contains("\u24d7Gfit") && File.ReadAllText(log).Contains("time_start"), 30);
         string text = File.ReadAllText(log);
+        Assert.Contains(": {\"code\":0,\"data\":{\"time_start\":", text);
         Assert.Contains("\u27b9Sings{\"code\":0,\"message\":\"signed in\"", text);
         Assert.Contains("\u24d7Gfit{\"code\":0,\"message\":\"heartbeat\",\"data\":{\"user\":77,\"count\":1}}", text);
     }

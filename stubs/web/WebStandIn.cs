@@ -4,7 +4,8 @@
 // in plain text, what the code asks of them, computed from the data folder and its own state:
 //   comment.bilibili.com/{cid}.xml        the comment file data/comment/{cid}.xml, else 404
 //   api.live.bilibili.com                 sign-in once a day per user (DedeUserID cookie),
-//                                         heartbeats counted per user, the award task
+//                                         heartbeats counted per user, the award task; the
+//                                         sign-in and the task need ts, the time in seconds
 //   mp3.service.example/lhb.aspx          checks the sign made with data/sk.txt, answers the
 //                                         address that data/mp3.txt holds for the id
 //   stats.service.example/app/api         records each click posted; a GET lists them
@@ -175,7 +176,7 @@ public static class WebStandIn
                 status = 404;
                 return "";
             case "api.live.bilibili.com":
-                return Live(path, User(request));
+                return Live(path, query["ts"], User(request));
             case "mp3.service.example":
                 return Mp3(query);
             case "stats.service.example":
@@ -214,7 +215,7 @@ public static class WebStandIn
         return "";
     }
 
-    private static string Live(string path, string user)
+    private static string Live(string path, string ts, string user)
     {
         if (user == "")
         {
@@ -223,7 +224,13 @@ public static class WebStandIn
         lock (stateLock)
         {
             long now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
-            if (path.StartsWith("/sign/doSign"))
+            // The sign-in and the award task carry the time of the call in seconds.
+            long time;
+            if ((path == "/sign/doSign" || path == "/gift/v4/smalltv/getAward") && !(long.TryParse(ts, out time) && Math.Abs(now - time) < 300))
+            {
+                return "{\"code\":-400,\"message\":\"bad ts\"}";
+            }
+            if (path == "/sign/doSign")
             {
                 string today = DateTime.Now.ToString("yyyy-MM-dd");
                 if (signedDay.ContainsKey(user) && signedDay[user] == today)
@@ -233,12 +240,12 @@ public static class WebStandIn
                 signedDay[user] = today;
                 return "{\"code\":0,\"message\":\"signed in\",\"data\":{\"user\":" + user + ",\"day\":\"" + today + "\"}}";
             }
-            if (path.StartsWith("/rc/v1/Seed/webHeart"))
+            if (path == "/rc/v1/Seed/webHeart")
             {
                 heartbeats[user] = heartbeats.ContainsKey(user) ? heartbeats[user] + 1 : 1;
                 return "{\"code\":0,\"message\":\"heartbeat\",\"data\":{\"user\":" + user + ",\"count\":" + heartbeats[user] + "}}";
             }
-            if (path.StartsWith("/gift/v4/smalltv/getAward"))
+            if (path == "/gift/v4/smalltv/getAward")
             {
                 // The task starts at a user's first ask and lasts three minutes.
                 if (!taskStart.ContainsKey(user))

@@ -388,16 +388,16 @@ namespace Dal
                     urls[i] = urlMatchs[i].Groups[1].Value.Trim().Replace(Common.Language.Str("Reg10"), Common.Language.Str("Reg11"));
                 }
                 int index = 0;
-                // Each URL is tested against the bad-URL pattern. Every pass rebuilds the list
-                // from the full urls array, so result keeps the outcome of the final pass only.
+                // Each URL is tested against the bad-URL pattern, and every bad one is taken out
+                // of the list.
+                List<string> list = new List<string>(urls);
                 foreach (string a in urls)
                 {
                     index++;
                     MatchCollection bad = Regex.Matches(a, Common.Language.Str("Reg_BadUrl"));
-                    List<string> list = new List<string>(urls);
                     if (bad.Count != 0)
                     {
-                        list.RemoveAt(index - 1);
+                        list.Remove(a);
                     }
                     result = list.ToArray();
                 }
@@ -561,8 +561,9 @@ namespace Dal
         public static Dictionary<string, Dictionary<string, string>> GetFolderVideo(Dictionary<string, Dictionary<string, string>> FidArry, string InputCode, bool filter = false)
         {
 
-            // InputCode must parse as an int, and it must exist as a key in FidArry.
-            if (Convert.ToInt32(InputCode) > FidArry.Count) return null;
+            // InputCode must parse as an int, and it must be a folder number: FidArry also holds
+            // the Code entry.
+            if (Convert.ToInt32(InputCode) > FidArry.Count - 1 || Convert.ToInt32(InputCode) < 1) return null;
 
             string Fid = FidArry[InputCode][Common.Language.Str("Fid")];
             // This is the number of pages at 30 items per page, rounded up. For example, 61 items
@@ -1042,13 +1043,13 @@ namespace Dal
                 var bangInfo = Common.JsonToDictionary.JsonToObject<Dictionary<string, object>>(html);
                 var result = bangInfo[Common.Language.Str("Reg59")] as Dictionary<string, object>;
                 var epsList = result[Common.Language.Str("Reg78")] as ArrayList;
-                // This returns the ep field of the episode whose aid equals Av. All failures,
+                // This returns the cid field of the episode whose aid equals Av. All failures,
                 // including exceptions, end with 0.
                 foreach (Dictionary<string, object> item in epsList)
                 {
                     if (item[Common.Language.Str("Reg_Aid")].ToString() == Av.ToString())
                     {
-                        return Convert.ToInt32(item[Common.Language.Str("Reg72")]);
+                        return Convert.ToInt32(item[Common.Language.Str("Reg79")]);
                     }
                 }
             }

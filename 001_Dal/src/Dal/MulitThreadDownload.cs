@@ -124,8 +124,9 @@ namespace Dal
         {
             try
             {
-                // Closing the streams first makes any write in progress fail, and that failure is
-                // swallowed in the writer.
+                // Closing the streams first makes any write in progress fail, and that failure
+                // ends the writer.
+                lock (_fileStreams)
                 foreach (FileStream fileStream in _fileStreams)
                 {
                     try
@@ -201,7 +202,7 @@ namespace Dal
                 {
                     //异常
                 }//结束try
-                flag = !PublicVar.IsExit;//如果通知主线程退出，则退出线程
+                flag = !PublicVar.IsExit && !isExit;//如果通知主线程退出，则退出线程
             }
         }
 
@@ -270,7 +271,7 @@ namespace Dal
 
                 // Each of the _maxThreadNum workers gets fileSize/_maxThreadNum bytes, and the
                 // last one also takes the remainder. For example, fileSize 1000 with 3 threads
-                // gives 333 each with remainder 1, so the ranges are 0-332, 333-665 and 666-1000.
+                // gives 333 each with remainder 1, so the ranges are 0-332, 333-665 and 666-999.
                 long num2 = fileSize/_maxThreadNum;//每个线程的长度
 
                 long num3 = fileSize%_maxThreadNum;//余数
@@ -282,10 +283,10 @@ namespace Dal
                 bool flag6 = _maxThreadNum - 1 == i;//最后一个线程
                 if (flag6)
                 {
-                    // The last range ends at i*num2+num2+num3, which equals fileSize, not
-                    // fileSize-1. The other ranges end one byte before the next one starts, so the
-                    // ranges neither overlap nor leave gaps.
-                    list2.Add(i*num2 + num2 + num3);
+                    // The last range ends at i*num2+num2+num3-1, which equals fileSize-1. The other
+                    // ranges end one byte before the next one starts, so the ranges neither
+                    // overlap nor leave gaps.
+                    list2.Add(i*num2 + num2 + num3 - 1);
                 }
                 else
                 {
@@ -322,7 +323,7 @@ namespace Dal
             long _num3 =  (long) (PublicConfig.DLength*1024.0*1024.0);
             List<string> list = new List<string>();//分段临时文件
 
-            while (num2 > 0L)
+            while (num2 >= 0L)
             {
                 if (isPause)
                 {
@@ -343,7 +344,7 @@ namespace Dal
                     end
                 };
                 // num2 drops by a whole chunk even when the chunk was clamped, so after the last
-                // chunk it can go negative and the loop ends.
+                // chunk it goes negative and the loop ends; at 0 one byte, range[1], is left.
                 num2 -= _num3;
 
                 // The chunk file name carries its own byte bounds, so a rerun that finds a chunk
@@ -429,7 +430,7 @@ namespace Dal
                     // The first link to answer sets fileSize while it is still 0. Any other link
                     // is kept only if its ContentLength matches, so all threads fetch the same
                     // file.
-                    bool flag3 = tempUrl.IndexOf(x) == 0 && fileSize == 0L;
+                    bool flag3 = fileSize == 0L;
                     if (flag3)
                     {
                         fileSize = httpWebResponse.ContentLength;
@@ -557,7 +558,7 @@ namespace Dal
                 {
                     // On a retry the bytes counted by the failed attempt are taken back out of
                     // allDownloadSize, so progress does not count them twice.
-                    allDownloadSize -= counter;//从下载长度中移除已下载
+                    Interlocked.Add(ref allDownloadSize, -counter);//从下载长度中移除已下载
                     counter = 0L;
 
                     FileInfo fileInfo = new FileInfo(path);
@@ -565,13 +566,13 @@ namespace Dal
                     bool flag = fileInfo.Exists && fileInfo.Length == num + 1;//临时文件存在且长度符合
                     if (flag)
                     {
-                        allDownloadSize += fileInfo.Length;//添加到下载长度
+                        Interlocked.Add(ref allDownloadSize, fileInfo.Length);//添加到下载长度
                         WriteLog(path + "临时文件已存在");
                         return true;
                     }
 
                     FileStream fileStream = new FileStream(path, FileMode.Create);
-                    _fileStreams.Add(fileStream);
+                    lock (_fileStreams) _fileStreams.Add(fileStream);
 
                     // Both timeouts are 15 seconds, so a stalled connection ends the attempt and
                     // the byte count check then forces a retry.
@@ -629,16 +630,18 @@ namespace Dal
                                 Thread.Sleep(100);
                             }
 
-                            //增加已下载大小
-                            allDownloadSize = allDownloadSize + readBytesSize;
-                            counter = counter + readBytesSize;
                             try
                             {
                                 fileStream.Write(buffer, 0, readBytesSize);
                             }
                             catch
                             {
+                                // The chunk stays short, so it is downloaded again.
+                                return;
                             }//临时文件无法写入
+                            //增加已下载大小
+                            Interlocked.Add(ref allDownloadSize, readBytesSize);
+                            counter = counter + readBytesSize;
                             readBytesSize = stream.Read(buffer, 0, bufferSize);
                         }
                     };
@@ -652,7 +655,7 @@ namespace Dal
                     }
 
                     //判断下载是否完成
-                    if (counter == num + 1 || counter == num)
+                    if (counter == num + 1)
                     {
                         WriteLog(path + "下载完成");
                         return true;

@@ -215,9 +215,9 @@ namespace DataAccess
         private static List<BiliPInfo> BuildPagesFromHtml(object o, object s)
         {
             List<BiliPInfo> r = new List<BiliPInfo>();
-            // Everything up to the first semicolon after the marker is taken as the state JSON, so
+            // Everything up to the script that follows the marker is taken as the state JSON, so
             // when the marker is absent the string is empty and the JSON parse below is skipped.
-            string __INITIAL_STATE__ = NewC.GetString((string)o, "window.__INITIAL_STATE__=", ";", false, 0);
+            string __INITIAL_STATE__ = NewC.GetString((string)o, "window.__INITIAL_STATE__=", ";(function", false, 0);
 
             BiliHtmlInitialState BiliHtmlInitialState = null;
             if(__INITIAL_STATE__ != "")
@@ -232,20 +232,24 @@ namespace DataAccess
                 return r;
             }
             // Without video data the same state text is read as a loose dictionary and its
-            // "epList" entries become parts; a missing key or an empty state throws out of this
-            // method.
-            Dictionary<string, object> _INITIAL_STATE_ = JsonToDictionary.JsonToObject<Dictionary<string, object>>(__INITIAL_STATE__);
-            ArrayList epList = _INITIAL_STATE_["epList"] as ArrayList;
-            // Each episode's "index" is used both as the part number and as the prefix of the
-            // shown name, as in "3>title".
-            r.AddRange(epList.Cast<Dictionary<string, object>>().Select(x => new BiliPInfo() { Av = ((BiliVideo)s).Av, Cid = Convert.ToInt32(x["cid"]), PName = x["index"]?.ToString() + ">" + x["index_title"]?.ToString(), Name = ((BiliVideo)s).Title, Provinces = NewC.GetProvinces(((BiliVideo)s).Title), P = Convert.ToInt32(x["index"]) }));
+            // "epList" entries are the whole answer; without a state or its "epList" the page is
+            // scraped below.
+            Dictionary<string, object> _INITIAL_STATE_ = __INITIAL_STATE__ == "" ? null : JsonToDictionary.JsonToObject<Dictionary<string, object>>(__INITIAL_STATE__);
+            ArrayList epList = _INITIAL_STATE_ != null && _INITIAL_STATE_.ContainsKey("epList") ? _INITIAL_STATE_["epList"] as ArrayList : null;
+            if (epList != null)
+            {
+                // Each episode's "index" is used both as the part number and as the prefix of the
+                // shown name, as in "3>title".
+                r.AddRange(epList.Cast<Dictionary<string, object>>().Select(x => new BiliPInfo() { Av = ((BiliVideo)s).Av, Cid = Convert.ToInt32(x["cid"]), PName = x["index"]?.ToString() + ">" + x["index_title"]?.ToString(), Name = ((BiliVideo)s).Title, Provinces = NewC.GetProvinces(((BiliVideo)s).Title), P = Convert.ToInt32(x["index"]) }));
+                return r;
+            }
             MatchCollection StaffInfo_TitleMaches = Regex.Matches((string)o, @"制作人<\/span><strong class=""v-hp-title"">(?<Wiki>[\s\w\W]+)?<\/strong>");
             if (StaffInfo_TitleMaches.Count > 0)
             {
                 // Parts found by scraping are numbered from 1 in match order, since the page gives
-                // no number of its own.
+                // no number of its own; the pattern holds no ID, so it comes from the page text.
                 int PageID = 1;
-                r.AddRange(StaffInfo_TitleMaches.Cast<Match>().Select(x => new BiliPInfo() { Av = ((BiliVideo)s).Av, Cid = Convert.ToInt32(x.Groups[2].Value), PName = HttpUtility.HtmlDecode(x.Groups[1].Value), Name = ((BiliVideo)s).Title, Provinces = NewC.GetProvinces(((BiliVideo)s).Title), P = PageID++ }));
+                r.AddRange(StaffInfo_TitleMaches.Cast<Match>().Select(x => new BiliPInfo() { Av = ((BiliVideo)s).Av, Cid = GetCid(o, ((BiliVideo)s).Av, out _), PName = HttpUtility.HtmlDecode(x.Groups[1].Value), Name = ((BiliVideo)s).Title, Provinces = NewC.GetProvinces(((BiliVideo)s).Title), P = PageID++ }));
                 return r;
             }
             else
@@ -302,9 +306,9 @@ namespace DataAccess
                     return r;
                 }
 
-                // StartsWith(string.Empty) is always true, so the input is always fetched as a URL
-                // here and replaced by the response body.
-                if (((string)o).StartsWith(string.Empty))
+                // An address is fetched here and replaced by the response body; page text is read
+                // as it is.
+                if (((string)o).StartsWith("http"))
                 {
                     o = NewC.GET_HTTP((string)o, PublicConfig.BilibiliCookie, false);
                 }

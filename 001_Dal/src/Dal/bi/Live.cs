@@ -57,11 +57,10 @@ namespace Dal.bi
 			{
 				if (PublicConfig.LiveAutoSign && !string.IsNullOrEmpty(((BiliUserInfo)PublicVar.UserInfo).UName))
 				{
-					// Signs once per distinct user name; the same user stays unsigned again until
-					// another name is seen in between.
-					if (signUserName != ((BiliUserInfo)PublicVar.UserInfo).UName)
+					// Signs once a day per user name.
+					if (signUserName != ((BiliUserInfo)PublicVar.UserInfo).UName + DateTime.Today.ToString("yyyyMMdd"))
 					{
-						signUserName = ((BiliUserInfo)PublicVar.UserInfo).UName;
+						signUserName = ((BiliUserInfo)PublicVar.UserInfo).UName + DateTime.Today.ToString("yyyyMMdd");
 						Sign();
 					}
 
@@ -147,15 +146,15 @@ namespace Dal.bi
 			// Origin is built from the URL's scheme and host only, so the path and query never
 			// reach it.
 			val3.AddHeader("Origin", val2.Scheme + "://" + val2.Host);
-			// Entries without '=' throw on pair[1] and are skipped by the catch; names containing
-			// bili_jct are never sent as cookies.
+			// Entries without '=' throw on pair[1] and are skipped by the catch; a value keeps any
+			// '=' of its own; names containing bili_jct are never sent as cookies.
 			string[] array = PublicConfig.BilibiliCookie.Split(new char[] { ';' });
 			for (int num = 0; num < array.Length; num++)
 			{
 				string text = array[num];
 				try
 				{
-					string[] pair = text.Split(new char[] { '=' });
+					string[] pair = text.Split(new char[] { '=' }, 2);
 					if (!pair[0].Contains("bili_jct"))
 					{
 						val3.AddCookie(pair[0].Trim(), pair[1].Trim());
@@ -173,21 +172,21 @@ namespace Dal.bi
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void Sign()
 		{
-			string text = HttpGet(signUrl);
+			string text = HttpGet(signUrl.Replace(":Time", NewC.ConvertDateTimeInt(DateTime.Now).ToString()));
 			WriteLog("\u27b9Sings" + text);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SendHeart()
 		{
-			string text = HttpGet(heartUrl + new Random().NextDouble().ToString());
+			string text = HttpGet(heartUrl + "?" + new Random().NextDouble().ToString());
 			WriteLog("\u24d7Gfit" + text);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void RefreshTask()
 		{
-			string text = HttpGet(taskUrl + new Random().NextDouble().ToString());
+			string text = HttpGet(string.Format(taskUrl, NewC.ConvertDateTimeInt(DateTime.Now)));
 			// On a failed parse the fields keep their previous values, and the raw reply is still
 			// logged.
 			try

@@ -115,9 +115,11 @@ namespace Dal.bi
             try
             {
                 Stream stream = httpWebResponse.GetResponseStream();
-                System.Drawing.Image image = System.Drawing.Image.FromStream(stream);
-                ProcessCookies(httpWebResponse.Cookies);
-                return new System.Drawing.Bitmap(image);
+                using (System.Drawing.Image image = System.Drawing.Image.FromStream(stream))
+                {
+                    ProcessCookies(httpWebResponse.Cookies);
+                    return new System.Drawing.Bitmap(image);
+                }
             }
             finally
             {
@@ -183,7 +185,7 @@ namespace Dal.bi
                     return dic["data"].ToString();
                 }
 
-                string[] array = httpWebResponse.Headers.Get("Set-Cookie").ToString().Replace("HttpOnly", "").Split(';');
+                string[] array = (httpWebResponse.Headers.Get("Set-Cookie") ?? "").Replace("HttpOnly", "").Split(';');
                 foreach (string text3 in array)
                 {
                     try
@@ -400,7 +402,7 @@ namespace Dal.bi
             for (int i = 0; i < text.Length; i++)
             {
                 char c = text[i];
-                if (HttpUtility.UrlEncode(c.ToString()).Length > 1)
+                if (HttpUtility.UrlEncode(c.ToString()) != c.ToString())
                 {
                     builder.Append(HttpUtility.UrlEncode(c.ToString()).ToUpper());
                 }

@@ -100,7 +100,9 @@ namespace Dal.bi
 				catch (Exception)
 				{
 					// Any exception, such as a missing key or a failed request, ends the loop at
-					// once without retrying and leaves IsLogin unchanged.
+					// once without retrying, logged out.
+					Common.PublicConfig.BilibiliIsLogin = false;
+					this.IsLogin = false;
 					return new BiliUserInfo
 					{
 						UName = "xIp3o84EAmD8bOwXvWaNxIp3o8"
