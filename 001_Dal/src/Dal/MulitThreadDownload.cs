@@ -202,7 +202,7 @@ namespace Dal
                 {
                     //异常
                 }//结束try
-                flag = !PublicVar.IsExit && !isExit;//如果通知主线程退出，则退出线程
+                flag = !PublicVar.IsExit;//如果通知主线程退出，则退出线程
             }
         }
 
