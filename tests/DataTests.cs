@@ -33,7 +33,7 @@ public class DataTests
         Assert.Equal(new[] { "31 1>intro", "32 2>end" }, video.DownLoadData.Select(p => p.Cid + " " + p.PName));
 
         html = html.Replace("intro", "intro; part one");
-        Assert.Equal("31 1>intro; part one", Data.ParseData(html, 43).DownLoadData[0].Cid + " " + Data.ParseData(html, 43).DownLoadData[0].PName);
+        Assert.Equal(new[] { "31 1>intro; part one", "32 2>end" }, Data.ParseData(html, 43).DownLoadData.Select(p => p.Cid + " " + p.PName));
     }
 
     [Fact]

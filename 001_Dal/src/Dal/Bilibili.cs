@@ -387,13 +387,11 @@ namespace Dal
                 {
                     urls[i] = urlMatchs[i].Groups[1].Value.Trim().Replace(Common.Language.Str("Reg10"), Common.Language.Str("Reg11"));
                 }
-                int index = 0;
                 // Each URL is tested against the bad-URL pattern, and every bad one is taken out
                 // of the list.
                 List<string> list = new List<string>(urls);
                 foreach (string a in urls)
                 {
-                    index++;
                     MatchCollection bad = Regex.Matches(a, Common.Language.Str("Reg_BadUrl"));
                     if (bad.Count != 0)
                     {

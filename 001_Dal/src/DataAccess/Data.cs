@@ -249,7 +249,8 @@ namespace DataAccess
                 // Parts found by scraping are numbered from 1 in match order, since the page gives
                 // no number of its own; the pattern holds no ID, so it comes from the page text.
                 int PageID = 1;
-                r.AddRange(StaffInfo_TitleMaches.Cast<Match>().Select(x => new BiliPInfo() { Av = ((BiliVideo)s).Av, Cid = GetCid(o, ((BiliVideo)s).Av, out _), PName = HttpUtility.HtmlDecode(x.Groups[1].Value), Name = ((BiliVideo)s).Title, Provinces = NewC.GetProvinces(((BiliVideo)s).Title), P = PageID++ }));
+                int Cid = GetCid(o, ((BiliVideo)s).Av, out _);
+                r.AddRange(StaffInfo_TitleMaches.Cast<Match>().Select(x => new BiliPInfo() { Av = ((BiliVideo)s).Av, Cid = Cid, PName = HttpUtility.HtmlDecode(x.Groups[1].Value), Name = ((BiliVideo)s).Title, Provinces = NewC.GetProvinces(((BiliVideo)s).Title), P = PageID++ }));
                 return r;
             }
             else

@@ -58,9 +58,10 @@ namespace Dal.bi
 				if (PublicConfig.LiveAutoSign && !string.IsNullOrEmpty(((BiliUserInfo)PublicVar.UserInfo).UName))
 				{
 					// Signs once a day per user name.
-					if (signUserName != ((BiliUserInfo)PublicVar.UserInfo).UName + DateTime.Today.ToString("yyyyMMdd"))
+					string userAndDay = ((BiliUserInfo)PublicVar.UserInfo).UName + DateTime.Today.ToString("yyyyMMdd");
+					if (signUserName != userAndDay)
 					{
-						signUserName = ((BiliUserInfo)PublicVar.UserInfo).UName + DateTime.Today.ToString("yyyyMMdd");
+						signUserName = userAndDay;
 						Sign();
 					}
 
