@@ -20,7 +20,7 @@ public class CommonTests
         File.WriteAllText(enOverride, "{\"rating\":\"Score\"}");
         File.WriteAllText(newLanguage, "{\"rating\":\"Note\"}");
         // The saved choice and the files are read on the first call of the process: read them again.
-        typeof(Language).GetField("IsUsX", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
+        typeof(Language).GetField("NeedLoad", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
         try
         {
             Assert.Equal("Score", Language.GetMsg("rating"));

@@ -8,50 +8,35 @@ namespace Common
     {
         public Desktop()
         {
-            ObfuscateInput = "Bellatrix_And_Common";
+            ShortcutName = "Bellatrix_And_Common";
         }
-        private readonly string ObfuscateInput;
+        private readonly string ShortcutName;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void CreateShortCut()
         {
-            string path;
+            // The WshShell COM class is created by CLSID, and the cast on the next line throws
+            // if that class is not registered.
+            Type WshShellType = Type.GetTypeFromCLSID(new Guid("72C24DD5-D70A-438B-8A42-98424B88AFB8"));
+            IWshRuntimeLibrary.WshShell shell = (IWshRuntimeLibrary.WshShell)Activator.CreateInstance(WshShellType);
+            string path = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
 
-            IWshRuntimeLibrary.WshShell shell;
-            IWshRuntimeLibrary.IWshShortcut link;
+            // Nothing is written to disk until Save, and saving replaces any existing shortcut
+            // with this name.
+            IWshRuntimeLibrary.IWshShortcut link = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(path + "\\" + ShortcutName + ".lnk");
 
-            if (true)
-            {
-                // The WshShell COM class is created by CLSID, and the cast on the next line throws
-                // if that class is not registered.
-                Type WshShellType = (Type.GetTypeFromCLSID(new Guid("72C24DD5-D70A-438B-8A42-98424B88AFB8")));
-                shell = (IWshRuntimeLibrary.WshShell)(Activator.CreateInstance(WshShellType));
-                path = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-            }
-
-            if (true)
-            {
-                // Nothing is written to disk until Save, and saving replaces any existing shortcut
-                // with this name.
-                link = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(path + "\\" + ObfuscateInput + ".lnk");
-
-                if (true)
-                {
-                    link.TargetPath = Application.ExecutablePath;
-                }
-                link.WindowStyle = 1;   // Normal window
-                link.Description = "The Bellatrix® is a keyless, easy to use visitor management system. Helps to keep track of your visitors through check-in, check-out, building preview, and bankruptcy screening process.";
-                link.WorkingDirectory = Application.StartupPath;
-                link.Arguments = string.Empty;
-                link.Save();
-            }
+            link.TargetPath = Application.ExecutablePath;
+            link.WindowStyle = 1;   // Normal window
+            link.Description = "The Bellatrix® is a keyless, easy to use visitor management system. Helps to keep track of your visitors through check-in, check-out, building preview, and bankruptcy screening process.";
+            link.WorkingDirectory = Application.StartupPath;
+            link.Arguments = string.Empty;
+            link.Save();
         }
         public void RemoveShortCut()
         {
-            string path;
-            path = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+            string path = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
             // File.Delete does not throw when the shortcut is already gone.
-            System.IO.File.Delete(path + "\\" + ObfuscateInput + ".lnk");
+            System.IO.File.Delete(path + "\\" + ShortcutName + ".lnk");
         }
     }
 }

@@ -20,7 +20,7 @@ namespace Common
                 return DownListInfoList_;
             }
         }
-        private static  object DownListInfoListt = new object();
+        private static  object DownListInfoLock = new object();
 
 
         //初始化参数
@@ -31,10 +31,10 @@ namespace Common
             {
                 if (File.Exists(PublicConfig.DownInfoPath))
                 {
-                    var o = JsonToDictionary.JsonToObject<List<Mode.JJDownInfo>>(File.ReadAllText(PublicConfig.DownInfoPath, Encoding.UTF8));
-                    if (o == null)
-                    { o = new List<Mode.JJDownInfo>(); }
-                    DownListInfoList_=o;
+                    var saved = JsonToDictionary.JsonToObject<List<Mode.JJDownInfo>>(File.ReadAllText(PublicConfig.DownInfoPath, Encoding.UTF8));
+                    if (saved == null)
+                    { saved = new List<Mode.JJDownInfo>(); }
+                    DownListInfoList_=saved;
                 }
             }
             catch
@@ -49,7 +49,7 @@ namespace Common
             {
                 return;
             }
-            lock(DownListInfoListt)
+            lock(DownListInfoLock)
             {
                 // Tasks match when their Pinfo serializes to the same JSON, so two equal values
                 // whose fields come out in a different order do not match.
@@ -72,7 +72,7 @@ namespace Common
             {
                 return;
             }
-            lock (DownListInfoListt)
+            lock (DownListInfoLock)
             {
                 try
                 {
@@ -95,8 +95,8 @@ namespace Common
             // the file.
             try
             {
-                var s = JsonToDictionary.ObjectToJson(DownListInfoList_);
-                File.WriteAllText(PublicConfig.DownInfoPath, s, Encoding.UTF8);
+                var json = JsonToDictionary.ObjectToJson(DownListInfoList_);
+                File.WriteAllText(PublicConfig.DownInfoPath, json, Encoding.UTF8);
             }
             catch
             { }

@@ -14,10 +14,7 @@ namespace Common
         {
             try
             {
-                string Key;
-                {
-                    Key = String.Format("{0}_{1}", type, av);
-                }
+                string Key = String.Format("{0}_{1}", type, av);
                 if (PublicVar.Histroy.ContainsKey(Key))
                 {
                     PublicVar.Histroy[Key] = value;

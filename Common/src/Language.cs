@@ -13,22 +13,20 @@ namespace Common
         private static Dictionary<string, string> ja_jp;
         private static Dictionary<string, string> zh_tw;
         private static Dictionary<string, Dictionary<string, string>> Setting;
-        private static bool IsUsX = false;
+        private static bool NeedLoad = false;
         /// <summary>
         /// Built-in tables are registered under lowercase codes, which is the form file names are
         /// lowered to before lookup.
         /// </summary>
         static Language()
         {
-            {
-                zh_cn = Common.lang.Zh_cn.Default;
-                en_us = Common.lang.En_us.Default;
-                zh_hk = Common.lang.Zh_hk.Default;
-                ja_jp = Common.lang.Ja_jp.Default;
-                zh_tw = Common.lang.Zh_tw.Default;
-                Setting = new Dictionary<string, Dictionary<string, string>>() { { "zh-cn", zh_cn }, { "zh-hk", zh_hk }, { "zh-tw", zh_tw }, { "en-us", en_us }, { "ja-jp", ja_jp } };
-                IsUsX = true;
-            }
+            zh_cn = Common.lang.Zh_cn.Default;
+            en_us = Common.lang.En_us.Default;
+            zh_hk = Common.lang.Zh_hk.Default;
+            ja_jp = Common.lang.Ja_jp.Default;
+            zh_tw = Common.lang.Zh_tw.Default;
+            Setting = new Dictionary<string, Dictionary<string, string>>() { { "zh-cn", zh_cn }, { "zh-hk", zh_hk }, { "zh-tw", zh_tw }, { "en-us", en_us }, { "ja-jp", ja_jp } };
+            NeedLoad = true;
         }
         /// <summary>
         /// Returns an empty string when the key is missing from both the selected and fallback
@@ -39,9 +37,9 @@ namespace Common
             string data;
             try
             {
-                bool HasSP;
+                bool HasKey;
                 // Disk overrides and the saved language choice are loaded once, on the first call.
-                if (IsUsX)
+                if (NeedLoad)
                 {
                     loadLanguage();
                 }
@@ -53,9 +51,9 @@ namespace Common
                 }
                 else
                 {
-                    HasSP = Setting[PublicConfig.Language].ContainsKey(Key);
+                    HasKey = Setting[PublicConfig.Language].ContainsKey(Key);
                 }
-                if (HasSP)
+                if (HasKey)
                 {
                     // Doubled backslashes stored in a table are collapsed to single ones.
                     data = Setting[PublicConfig.Language][Key].Replace(@"\\", @"\");
@@ -82,7 +80,7 @@ namespace Common
         {
             try
             {
-                IsUsX = false;
+                NeedLoad = false;
                 if (File.Exists(PublicConfig.LanguageSaveFile))
                 {
                     PublicConfig.Language = File.ReadAllText(PublicConfig.LanguageSaveFile, Encoding.UTF8);
@@ -132,15 +130,14 @@ namespace Common
                     foreach (string xLanguage in Setting.Keys)
                     {
                         // Only the "zh-cn" table, after overrides, is written back out.
-                        bool isUsX = xLanguage.Equals("zh-cn");
-                        if (!isUsX)
+                        if (!xLanguage.Equals("zh-cn"))
                         {
                             continue;
                         }
                         string Json = JsonToDictionary.ObjectToJson(Setting[xLanguage]);
                         Json = Json.Replace("'", @"\'");
-                        var value = PublicConfig.LanguageDir + @"\Ex_Created_" + xLanguage + ".xlanguage";
-                        File.WriteAllText(value, Json, Encoding.UTF8);
+                        var exportPath = PublicConfig.LanguageDir + @"\Ex_Created_" + xLanguage + ".xlanguage";
+                        File.WriteAllText(exportPath, Json, Encoding.UTF8);
                     }
                 }
             }

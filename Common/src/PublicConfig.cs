@@ -435,13 +435,11 @@ namespace Common
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                string reportText = string.Empty; 
                 if (_ffmpegFileMD5 == string.Empty)
                 {
                     _ffmpegFileMD5 = NewC.GET_HTTP(FFMPEGFileMD5Url, "", false);
                 }
-                reportText = _ffmpegFileMD5;
-                return reportText;
+                return _ffmpegFileMD5;
             }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set { _ffmpegFileMD5 = value; }

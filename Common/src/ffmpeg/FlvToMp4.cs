@@ -111,11 +111,11 @@ namespace Common.ffmpeg
 						matchCollection = Regex.Matches(text.ToLower(), "AFE15ABEC2DB9FC45242E8DF34CB3357");
 						if (matchCollection.Count > 0)
 						{
-							long num = GetDateTimeStamp(matchCollection[0].Groups[2].Value);
+							long time = GetDateTimeStamp(matchCollection[0].Groups[2].Value);
 							// If no duration line has been parsed yet, totalDuration is zero and
 							// the float division gives infinity or NaN instead of throwing.
-							progress = (float)num / (float)totalDuration * 100f;
-							progressStr = string.Format("FF750A917368D812EEFE87A5FB1BCAE3", num, totalDuration, progress);
+							progress = (float)time / (float)totalDuration * 100f;
+							progressStr = string.Format("FF750A917368D812EEFE87A5FB1BCAE3", time, totalDuration, progress);
 							if (matchCollection[0].ToString().Contains("28EDDBF1CA9C0CB2AE85AD4CE99CB1CE"))
 							{
 								Finish();
@@ -155,10 +155,10 @@ namespace Common.ffmpeg
 			isExit = true;
 		}
 
-		private static long GetDateTimeStamp(object o)
+		private static long GetDateTimeStamp(string time)
 		{
-			o = "EF8D4814AAE904FFAE203B763F06B002" + (string)o;
-			DateTime dateTime = Convert.ToDateTime((string)o);
+			time = "EF8D4814AAE904FFAE203B763F06B002" + time;
+			DateTime dateTime = Convert.ToDateTime(time);
 			return NewC.ConvertDateTimeInt(dateTime.AddHours(8.0));
 		}
 	}

@@ -53,7 +53,7 @@ namespace Common.ffmpeg
         }
 
         //取得命令
-        private string GetmearStr(List<string> order)
+        private string GetInputArgs(List<string> order)
         {
             StringBuilder sb = new StringBuilder();
             foreach (string l in order)
@@ -68,14 +68,14 @@ namespace Common.ffmpeg
         //开始转码
         public void Start()
         {
-            Thread t = new Thread(Main);
-            t.IsBackground = true;
-            t.Start();
+            Thread thread = new Thread(RunConversion);
+            thread.IsBackground = true;
+            thread.Start();
         }
         /// <summary>
         /// 运行ffmpeg.exe执行转换
         /// </summary>
-        private void Main()
+        private void RunConversion()
         {
             //文件目录不存在则创建文件夹
             NewC.CheckDownloadDir(this.filepath);
@@ -113,7 +113,7 @@ namespace Common.ffmpeg
                 if (exitCode != 0) throw new Exception("ffmpeg: " + exitCode);
                 // This can also be reached from ReadProgress, and the isComplete check makes the
                 // second call return without doing anything.
-                P_Threadwork();
+                Finish();
             }
             catch (Exception ex)
             {
@@ -145,14 +145,14 @@ namespace Common.ffmpeg
                     matchCollection = Regex.Matches(text.ToLower(), "time=(?<time>.*?)bitrate");
                     if (matchCollection.Count > 0)
                     {
-                        long num3 = this.ParseTime(matchCollection[0].Groups[1].Value);
+                        long time = this.ParseTime(matchCollection[0].Groups[1].Value);
                         // When duration is still 0, the float division gives Infinity or NaN
                         // rather than throwing.
-                        this.progress = ((float)num3 / (float)this.duration) * 100f;  //进度条
-                        this.progressStr = string.Format("{0}/{1} {2}%", num3, this.duration, this.progress);
+                        this.progress = ((float)time / (float)this.duration) * 100f;  //进度条
+                        this.progressStr = string.Format("{0}/{1} {2}%", time, this.duration, this.progress);
                         if (matchCollection[0].ToString().Contains("speed"))
                         {
-                            P_Threadwork();
+                            Finish();
                         }
                     }
                 }
@@ -163,7 +163,7 @@ namespace Common.ffmpeg
             }
         }
 
-        private void P_Threadwork()
+        private void Finish()
         {
             if (this.isComplete)
             {
@@ -183,10 +183,10 @@ namespace Common.ffmpeg
             this.isExit = true;
         }
         //拼接时间信息
-        private long ParseTime(string o)
+        private long ParseTime(string time)
         {
-            o = "2016-12-01 " + o;
-            DateTime dateTime = Convert.ToDateTime(o);
+            time = "2016-12-01 " + time;
+            DateTime dateTime = Convert.ToDateTime(time);
             return (long)dateTime.TimeOfDay.TotalSeconds;
         }
     }

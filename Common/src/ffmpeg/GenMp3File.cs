@@ -90,16 +90,15 @@ namespace Common.ffmpeg
                     if (outPutStr == null) break;
                     // The Duration line from the source header sets totalLength, the denominator
                     // for progress and for the length check.
-                    MatchCollection vmat = Regex.Matches(outPutStr.ToLower(), @"duration:(?<duration>.*?),");
-                    if (vmat.Count > 0)
+                    MatchCollection matches = Regex.Matches(outPutStr.ToLower(), @"duration:(?<duration>.*?),");
+                    if (matches.Count > 0)
                     {
-                        var cat = vmat[0].Groups[1];
-                        this.totalLength = GetTime(cat.Value);
+                        this.totalLength = GetTime(matches[0].Groups[1].Value);
                     }
-                    vmat = Regex.Matches(outPutStr.ToLower(), @"time=(?<time>\d{2}:\d{2}:\d{2}.\d{2})");
-                    if (vmat.Count > 0)
+                    matches = Regex.Matches(outPutStr.ToLower(), @"time=(?<time>\d{2}:\d{2}:\d{2}.\d{2})");
+                    if (matches.Count > 0)
                     {
-                        long time = GetTime(vmat[0].Groups[1].Value);
+                        long time = GetTime(matches[0].Groups[1].Value);
                         this.progress = (float) time / (float) this.totalLength * 100;
                         this.progressStr = $"已转换 {time}，总共 {this.totalLength}，进度{this.progress}";
                     }
@@ -148,8 +147,8 @@ namespace Common.ffmpeg
                 outPutStr = this.process.StandardError.ReadToEnd();
                 this.process.WaitForExit();
 
-                MatchCollection vmat = Regex.Matches(outPutStr.ToLower(), @"duration:(?<duration>.*?),");
-                return (vmat.Count > 0) ? GetTime(vmat[0].Groups[1].Value) : 0;
+                MatchCollection matches = Regex.Matches(outPutStr.ToLower(), @"duration:(?<duration>.*?),");
+                return (matches.Count > 0) ? GetTime(matches[0].Groups[1].Value) : 0;
             } catch
             {
                 return 0;
@@ -160,8 +159,8 @@ namespace Common.ffmpeg
             // A fixed date is prefixed so the time-of-day string parses as a DateTime; the length
             // is its time of day, in seconds.
             time = $"2020-10-10 {time}";
-            DateTime tt = System.Convert.ToDateTime(time);
-            return (long)tt.TimeOfDay.TotalSeconds;
+            DateTime dateTime = System.Convert.ToDateTime(time);
+            return (long)dateTime.TimeOfDay.TotalSeconds;
         }
     }
 }

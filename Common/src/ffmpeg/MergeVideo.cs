@@ -44,7 +44,7 @@ namespace Common.ffmpeg
         private readonly bool isVideoAndAudio;
         private readonly string ffmpeg = PublicConfig.FFMPEGFilePath;
         private readonly long length = 0;
-        private readonly Process p = new Process();
+        private readonly Process process = new Process();
 
         /// <summary>
         /// 将单个视频文件格式的音频和视频组成一个新的音视频文件
@@ -91,7 +91,7 @@ namespace Common.ffmpeg
                 string configFilePath = PublicConfig.TempDir + "\\" + PublicConfig.Random + ".txt";
                 fromFilePath = configFilePath;
                 NewC.CheckDownloadDir(configFilePath);
-                File.WriteAllText(configFilePath, GetFilel(_files));
+                File.WriteAllText(configFilePath, GetFileList(_files));
             }
             foreach (string item in _files)
             {
@@ -102,15 +102,15 @@ namespace Common.ffmpeg
             length /= 1024;
         }
 
-        private string GetFilel(List<string> o)
+        private string GetFileList(List<string> paths)
         {
             StringBuilder sb = new StringBuilder();
-            foreach (string item in o)
+            foreach (string item in paths)
             {
                 // The concat list format wraps each path in single quotes, so a quote inside a
                 // path is written as '\'' (close, escaped quote, reopen). Without this, a path
                 // containing a quote would break the list.
-                sb.Append("file '" + @item.Replace("'", "'\\''") + "'" + Environment.NewLine);
+                sb.Append("file '" + item.Replace("'", "'\\''") + "'" + Environment.NewLine);
             }
             return sb.ToString();
         }
@@ -122,13 +122,13 @@ namespace Common.ffmpeg
         {
             if(isVideoAndAudio)
             {
-                // This mode has no list file. StartNo passes each file as a separate -i input.
-                Thread thread = new Thread(StartNo);
+                // This mode has no list file. StartVideoAndAudio passes each file as a separate -i input.
+                Thread thread = new Thread(StartVideoAndAudio);
                 thread.IsBackground = true;
                 thread.Start();
                 return;
             }
-            Thread thread1 = new Thread(Start2);
+            Thread thread1 = new Thread(StartConcat);
             thread1.IsBackground = true;
             thread1.Start();
         }
@@ -136,27 +136,27 @@ namespace Common.ffmpeg
         /// <summary>
         /// 按配置文件合成视频
         /// </summary>
-        void Start2()
+        void StartConcat()
         {
             NewC.CheckDownloadDir(saveFilePath);
             try
             {
-                p.StartInfo.FileName = this.ffmpeg;
+                process.StartInfo.FileName = this.ffmpeg;
                 // -safe 0 lets the list contain absolute paths. The output goes to the temp file
                 // and is renamed only in Complete().
-                p.StartInfo.Arguments = "-f concat -safe 0 -i \"" + fromFilePath + "\" -c copy \"" + saveFilePathTemp + "\"";
-                p.StartInfo.UseShellExecute = false;
-                p.StartInfo.CreateNoWindow = true;
-                p.StartInfo.RedirectStandardError = true;
-                p.Start();//开始
+                process.StartInfo.Arguments = "-f concat -safe 0 -i \"" + fromFilePath + "\" -c copy \"" + saveFilePathTemp + "\"";
+                process.StartInfo.UseShellExecute = false;
+                process.StartInfo.CreateNoWindow = true;
+                process.StartInfo.RedirectStandardError = true;
+                process.Start();//开始
                 //读取ffmpeg的错误流获取进度（ffmpeg所有输出信息输出错误流）
-                Thread thread = new Thread(IsError);
+                Thread thread = new Thread(ReadProgress);
                 thread.IsBackground = true;
                 thread.Start();
                 // Complete() runs once ffmpeg has ended; a failed run is an error and moves nothing.
-                p.WaitForExit();//阻塞等待
-                int exitCode = p.ExitCode;
-                p.Close();
+                process.WaitForExit();//阻塞等待
+                int exitCode = process.ExitCode;
+                process.Close();
                 if (exitCode != 0) throw new Exception("ffmpeg: " + exitCode);
                 Complete();
             }
@@ -172,7 +172,7 @@ namespace Common.ffmpeg
         /// <summary>
         /// 将多个输入文件合成视频，输出为空时重试
         /// </summary>
-        void StartNo()
+        void StartVideoAndAudio()
         {
             int retry = 0;
             while (true)
@@ -186,19 +186,19 @@ namespace Common.ffmpeg
                 arguments = arguments + "-c copy -y \"" + saveFilePathTemp + "\"";
                 try
                 {
-                    p.StartInfo.FileName = ffmpeg;
-                    p.StartInfo.Arguments = arguments;
-                    p.StartInfo.UseShellExecute = false;
-                    p.StartInfo.CreateNoWindow = true;
-                    p.StartInfo.RedirectStandardError = true;
-                    p.Start();//开始
+                    process.StartInfo.FileName = ffmpeg;
+                    process.StartInfo.Arguments = arguments;
+                    process.StartInfo.UseShellExecute = false;
+                    process.StartInfo.CreateNoWindow = true;
+                    process.StartInfo.RedirectStandardError = true;
+                    process.Start();//开始
                     //读取ffmpeg的错误流获取进度（ffmpeg所有输出信息输出错误流）
-                    Thread thread = new Thread(IsError);
+                    Thread thread = new Thread(ReadProgress);
                     thread.IsBackground = true;
                     thread.Start();
-                    p.WaitForExit();//阻塞等待
-                    int exitCode = p.ExitCode;
-                    p.Close();
+                    process.WaitForExit();//阻塞等待
+                    int exitCode = process.ExitCode;
+                    process.Close();
                     // An empty output is retried up to 5 times, so ffmpeg runs at most 6 times.
                     // The -y flag lets each rerun overwrite the previous empty temp file.
                     if (new FileInfo(saveFilePathTemp).Length == 0 && retry < 5)
@@ -221,29 +221,27 @@ namespace Common.ffmpeg
         /// <summary>
         /// 读取ffmpeg.exe输出，解析进度
         /// </summary>
-        void IsError()
+        void ReadProgress()
         {//正则解析，获取时长、时间戳
             // The reader stops once the worker thread has set isComplete.
             while (!isComplete)
             {
                 try
                 {
-                    string data = p.StandardError.ReadLine();
+                    string data = process.StandardError.ReadLine();
                     data = data.ToLower();//大写转小写
                     // Lines are lower-cased first, so the patterns only need lower-case forms. The
                     // size written so far, in KB, is measured against length.
-                    MatchCollection mcr = Regex.Matches(data, "size= *([0-9]+)ki?b");
-                    if (mcr.Count > 0)
+                    MatchCollection matches = Regex.Matches(data, "size= *([0-9]+)ki?b");
+                    if (matches.Count > 0)
                     {
-                        Match timeMatch = mcr[0];
-                        GroupCollection groups = timeMatch.Groups;
-                        long l = Convert.ToInt64(groups[1].Value);
+                        long size = Convert.ToInt64(matches[0].Groups[1].Value);
 
                         // Progress is capped at 100 because the parsed value can exceed length.
-                        progress = ((float)l / (float)length) * 100;
+                        progress = ((float)size / (float)length) * 100;
                         if (progress > 100) progress = 100;
 
-                        progressStr = string.Format("{0}转换总大小{1}，进度{2}", l, length, progress);
+                        progressStr = string.Format("{0}转换总大小{1}，进度{2}", size, length, progress);
                         Debug.WriteLine(progressStr);
                     }
                 }
