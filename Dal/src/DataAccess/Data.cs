@@ -205,142 +205,142 @@ namespace DataAccess
         #region 视频解析器
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static List<BiliPInfo> BuildPagesFromView(object o, object s)
+        private static List<BiliPInfo> BuildPagesFromView(BiliVideoView view, BiliVideo video)
         {
             // One part is built per list entry, and each part takes the video's title as its name.
-            return ((BiliVideoView)o).List.Select(e => e.Value).Select(x => new BiliPInfo() { Av = ((BiliVideo)s).Av, Cid = Convert.ToInt32(x.CID), P = x.Page, PName = x.Page + ">" + x.Part, Name = ((BiliVideo)s).Title, Provinces = NewC.GetProvinces(((BiliVideo)s).Title) }).ToList();
+            return view.List.Select(e => e.Value).Select(x => new BiliPInfo() { Av = video.Av, Cid = Convert.ToInt32(x.CID), P = x.Page, PName = x.Page + ">" + x.Part, Name = video.Title, Provinces = NewC.GetProvinces(video.Title) }).ToList();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static List<BiliPInfo> BuildPagesFromHtml(object o, object s)
+        private static List<BiliPInfo> BuildPagesFromHtml(string html, BiliVideo video)
         {
-            List<BiliPInfo> r = new List<BiliPInfo>();
+            List<BiliPInfo> pages = new List<BiliPInfo>();
             // Everything up to the script that follows the marker is taken as the state JSON, so
             // when the marker is absent the string is empty and the JSON parse below is skipped.
-            string __INITIAL_STATE__ = NewC.GetString((string)o, "window.__INITIAL_STATE__=", ";(function", false, 0);
+            string stateJson = NewC.GetString(html, "window.__INITIAL_STATE__=", ";(function", false, 0);
 
-            BiliHtmlInitialState BiliHtmlInitialState = null;
-            if(__INITIAL_STATE__ != "")
+            BiliHtmlInitialState state = null;
+            if(stateJson != "")
             {
-                BiliHtmlInitialState = JsonToDictionary.JsonToObject<BiliHtmlInitialState>(__INITIAL_STATE__);
+                state = JsonToDictionary.JsonToObject<BiliHtmlInitialState>(stateJson);
             }
             // When the state object carries video data, its page list is the whole answer and none
             // of the page-scraping fallbacks run.
-            if (BiliHtmlInitialState?.VideoData != null)
+            if (state?.VideoData != null)
             {
-                r.AddRange(BiliHtmlInitialState.VideoData.Pages.Select(x => new BiliPInfo() { Av = ((BiliVideo)s).Av, Cid = Convert.ToInt32(x.CID), PName = x.Page + ">" + x.Part, Name = ((BiliVideo)s).Title, Provinces = NewC.GetProvinces(((BiliVideo)s).Title), P = x.Page }));
-                return r;
+                pages.AddRange(state.VideoData.Pages.Select(x => new BiliPInfo() { Av = video.Av, Cid = Convert.ToInt32(x.CID), PName = x.Page + ">" + x.Part, Name = video.Title, Provinces = NewC.GetProvinces(video.Title), P = x.Page }));
+                return pages;
             }
             // Without video data the same state text is read as a loose dictionary and its
             // "epList" entries are the whole answer; without a state or its "epList" the page is
             // scraped below.
-            Dictionary<string, object> _INITIAL_STATE_ = __INITIAL_STATE__ == "" ? null : JsonToDictionary.JsonToObject<Dictionary<string, object>>(__INITIAL_STATE__);
-            ArrayList epList = _INITIAL_STATE_ != null && _INITIAL_STATE_.ContainsKey("epList") ? _INITIAL_STATE_["epList"] as ArrayList : null;
+            Dictionary<string, object> stateValues = stateJson == "" ? null : JsonToDictionary.JsonToObject<Dictionary<string, object>>(stateJson);
+            ArrayList epList = stateValues != null && stateValues.ContainsKey("epList") ? stateValues["epList"] as ArrayList : null;
             if (epList != null)
             {
                 // Each episode's "index" is used both as the part number and as the prefix of the
                 // shown name, as in "3>title".
-                r.AddRange(epList.Cast<Dictionary<string, object>>().Select(x => new BiliPInfo() { Av = ((BiliVideo)s).Av, Cid = Convert.ToInt32(x["cid"]), PName = x["index"]?.ToString() + ">" + x["index_title"]?.ToString(), Name = ((BiliVideo)s).Title, Provinces = NewC.GetProvinces(((BiliVideo)s).Title), P = Convert.ToInt32(x["index"]) }));
-                return r;
+                pages.AddRange(epList.Cast<Dictionary<string, object>>().Select(x => new BiliPInfo() { Av = video.Av, Cid = Convert.ToInt32(x["cid"]), PName = x["index"]?.ToString() + ">" + x["index_title"]?.ToString(), Name = video.Title, Provinces = NewC.GetProvinces(video.Title), P = Convert.ToInt32(x["index"]) }));
+                return pages;
             }
-            MatchCollection StaffInfo_TitleMaches = Regex.Matches((string)o, @"制作人<\/span><strong class=""v-hp-title"">(?<Wiki>[\s\w\W]+)?<\/strong>");
-            if (StaffInfo_TitleMaches.Count > 0)
+            MatchCollection titleMatches = Regex.Matches(html, @"制作人<\/span><strong class=""v-hp-title"">(?<Wiki>[\s\w\W]+)?<\/strong>");
+            if (titleMatches.Count > 0)
             {
                 // Parts found by scraping are numbered from 1 in match order, since the page gives
                 // no number of its own; the pattern holds no ID, so it comes from the page text.
                 int PageID = 1;
-                int Cid = GetCid(o, ((BiliVideo)s).Av, out _);
-                r.AddRange(StaffInfo_TitleMaches.Cast<Match>().Select(x => new BiliPInfo() { Av = ((BiliVideo)s).Av, Cid = Cid, PName = HttpUtility.HtmlDecode(x.Groups[1].Value), Name = ((BiliVideo)s).Title, Provinces = NewC.GetProvinces(((BiliVideo)s).Title), P = PageID++ }));
-                return r;
+                int Cid = GetCid(html, video.Av, out _);
+                pages.AddRange(titleMatches.Cast<Match>().Select(x => new BiliPInfo() { Av = video.Av, Cid = Cid, PName = HttpUtility.HtmlDecode(x.Groups[1].Value), Name = video.Title, Provinces = NewC.GetProvinces(video.Title), P = PageID++ }));
+                return pages;
             }
             else
             {
-                StaffInfo_TitleMaches = Regex.Matches((string)o, LookupText(8696));
-                if (StaffInfo_TitleMaches.Count > 0)
+                titleMatches = Regex.Matches(html, LookupText(8696));
+                if (titleMatches.Count > 0)
                 {
                     int PageID = 1;
-                    r.AddRange(StaffInfo_TitleMaches.Cast<Match>().Select(x => new BiliPInfo() { Av = ((BiliVideo)s).Av, Cid = Convert.ToInt32(x.Groups[3].Value), PName = HttpUtility.HtmlDecode(PageID + ">" + NewC.ToGB2312(x.Groups[2].Value)), Name = ((BiliVideo)s).Title, Provinces = NewC.GetProvinces(((BiliVideo)s).Title), P = PageID++ }));
-                    return r;
+                    pages.AddRange(titleMatches.Cast<Match>().Select(x => new BiliPInfo() { Av = video.Av, Cid = Convert.ToInt32(x.Groups[3].Value), PName = HttpUtility.HtmlDecode(PageID + ">" + NewC.ToGB2312(x.Groups[2].Value)), Name = video.Title, Provinces = NewC.GetProvinces(video.Title), P = PageID++ }));
+                    return pages;
                 }
-                StaffInfo_TitleMaches = Regex.Matches((string)o, @"<a href=""\/bangumi\/play\/ep(?<MediaInfoCID>\d+)"" class=""v-wiki-imglist-lk"">(?<Wiki>[\s\w\W]+?)?<\/a>[\s]+?<div[\w\W]+?<div class=""v-wiki-imglist-tt"">(?<Title>[\s\w\W]+?)?<\/div>");
-                if (StaffInfo_TitleMaches.Count > 0)
+                titleMatches = Regex.Matches(html, @"<a href=""\/bangumi\/play\/ep(?<MediaInfoCID>\d+)"" class=""v-wiki-imglist-lk"">(?<Wiki>[\s\w\W]+?)?<\/a>[\s]+?<div[\w\W]+?<div class=""v-wiki-imglist-tt"">(?<Title>[\s\w\W]+?)?<\/div>");
+                if (titleMatches.Count > 0)
                 {
                     int PageID = 1;
                     // Each episode link costs one extra request through GetCid, and the scraped
                     // link text is used as the name only when that lookup returns no title.
-                    r.AddRange(StaffInfo_TitleMaches.Cast<Match>().Select(x => new BiliPInfo() { Av = ((BiliVideo)s).Av, Cid = GetCid("https://www.bilibili.com/bangumi/play/ep" + x.Groups[1].Value.ToString(), ((BiliVideo)s).Av, out string PName), PName = PName == "" ? NewC.ToGB2312(x.Groups[2].Value.ToString()) : PName, Name = ((BiliVideo)s).Title, Provinces = NewC.GetProvinces(((BiliVideo)s).Title), P = PageID++ }));
+                    pages.AddRange(titleMatches.Cast<Match>().Select(x => new BiliPInfo() { Av = video.Av, Cid = GetCid("https://www.bilibili.com/bangumi/play/ep" + x.Groups[1].Value, video.Av, out string PName), PName = PName == "" ? NewC.ToGB2312(x.Groups[2].Value) : PName, Name = video.Title, Provinces = NewC.GetProvinces(video.Title), P = PageID++ }));
                 }
                 else
                 {
                     // When no pattern matches, the page is treated as a single part, numbered 1,
                     // whose ID comes from GetCid on the whole page text.
-                    r.Add(new BiliPInfo()
+                    pages.Add(new BiliPInfo()
                     {
-                        Av = ((BiliVideo)s).Av,
-                        Cid = GetCid(o, ((BiliVideo)s).Av, out string PName),
+                        Av = video.Av,
+                        Cid = GetCid(html, video.Av, out string PName),
                         PName = PName,
-                        Name = ((BiliVideo)s).Title,
-                        Provinces = NewC.GetProvinces(((BiliVideo)s).Title),
+                        Name = video.Title,
+                        Provinces = NewC.GetProvinces(video.Title),
                         P = 1
                     });
                 }
-                return r;
+                return pages;
             }
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static int GetCid(object o, int s, out string x) //CID
+        private static int GetCid(string page, int av, out string title) //CID
         {
-            x = "";
-            int r = 0;
+            title = "";
+            int cid = 0;
             try
             {
                 try
                 {
                     // A positive "ep_id" found in the text is returned at once, before any network
                     // request.
-                    r = Convert.ToInt32(NewC.GetString((string)o, "\"ep_id\":", "}", false, 0));
+                    cid = Convert.ToInt32(NewC.GetString(page, "\"ep_id\":", "}", false, 0));
                 }
                 catch { }
 
-                if (r > 0)
+                if (cid > 0)
                 {
-                    return r;
+                    return cid;
                 }
 
                 // An address is fetched here and replaced by the response body; page text is read
                 // as it is.
-                if (((string)o).StartsWith("http"))
+                if (page.StartsWith("http"))
                 {
-                    o = NewC.GET_HTTP((string)o, PublicConfig.BilibiliCookie, false);
+                    page = NewC.GET_HTTP(page, PublicConfig.BilibiliCookie, false);
                 }
                 // The ID is then tried in turn from "videoid:", from an "/av" path segment, and
                 // from "/av" to the end; each try runs only while the result is still 0.
-                int.TryParse(NewC.GetString(((string)o).ToLower(), "videoid:", ",", false, 0), out r);
-                if (r == 0) int.TryParse(NewC.GetString(((string)o).ToLower(), @"\/av", @"\/", false, 0), out r);
-                if (r == 0) int.TryParse(NewC.GetString(((string)o).ToLower(), @"\/av", "", false, 0), out r);
-                if (r == 0)
+                int.TryParse(NewC.GetString(page.ToLower(), "videoid:", ",", false, 0), out cid);
+                if (cid == 0) int.TryParse(NewC.GetString(page.ToLower(), @"\/av", @"\/", false, 0), out cid);
+                if (cid == 0) int.TryParse(NewC.GetString(page.ToLower(), @"\/av", "", false, 0), out cid);
+                if (cid == 0)
                 {
                     // As a last resort the number is used as a season ID: the redirect target
-                    // gives the season ID, one request gives the episode title into x, and a
+                    // gives the season ID, one request gives the episode title into title, and a
                     // second gives the ID.
-                    string Code = Common.NewC.Get302Url(string.Format(Common.PublicConfig.HttpProt + @"www.bilibili.com/bangumi/play/ss{0}", s));
-                    if (Code != "")
+                    string redirectUrl = Common.NewC.Get302Url(string.Format(Common.PublicConfig.HttpProt + @"www.bilibili.com/bangumi/play/ss{0}", av));
+                    if (redirectUrl != "")
                     {
-                        string season_id = NewC.GetString(Code, "/ss", "", false, 0);
+                        string season_id = NewC.GetString(redirectUrl, "/ss", "", false, 0);
                         string strJson = NewC.GET_HTTP(Common.PublicConfig.HttpProt + "bangumi.bilibili.com/jsonp/seasoninfo/" + season_id + LookupText(9144), "", false);
                         Dictionary<string, object> result = Common.JsonToDictionary.JsonToObject<Dictionary<string, object>>(strJson);
-                        x = ((Dictionary<string, object>)((Dictionary<string, object>)result["result"])["episodes"])["long_title"].ToString();
-                        x = HttpUtility.HtmlDecode(x);
+                        title = ((Dictionary<string, object>)((Dictionary<string, object>)result["result"])["episodes"])["long_title"].ToString();
+                        title = HttpUtility.HtmlDecode(title);
                         strJson = NewC.POST_HTTP(Common.PublicConfig.HttpProt + LookupText(9212), LookupText(9300) + season_id, "", false);
                         result = Common.JsonToDictionary.JsonToObject<Dictionary<string, object>>(strJson);
-                        r = Convert.ToInt32(((Dictionary<string, object>)result["result"])["cid"]);
+                        cid = Convert.ToInt32(((Dictionary<string, object>)result["result"])["cid"]);
                     }
                 }
             }
             catch
             { }
 
-            return r;
+            return cid;
         }
         #endregion
 

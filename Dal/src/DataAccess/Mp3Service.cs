@@ -12,12 +12,12 @@ namespace DataAccess
 		{
 			try
 			{
-				long _scrict= NewC.ConvertDateTimeInt(System.DateTime.Now);
+				long timestamp= NewC.ConvertDateTimeInt(System.DateTime.Now);
 				// The secret key goes only into the hashed sign and is never placed in the query
 				// string itself.
-				string _sign=NewC.GetMd5(string.Format("appID={0}&MP3_ID={1}&timestamp={2}&sk={3}", PublicConfig.AppID, Cid, _scrict, PublicConfig.SK),false);
-				string _sign22 = NewC.GET_HTTP(string.Format("{0}mp3.service.example" + "/lhb.aspx?appID={1}&timestamp={3}&sign={4}&MP3_ID={2}", new object[] { PublicConfig.HttpProt, PublicConfig.AppID, Cid, _scrict, _sign}),"", false);
-				Dictionary<string, object> dictionary = JsonToDictionary.JsonToObject<Dictionary<string, object>>(_sign22);
+				string sign=NewC.GetMd5(string.Format("appID={0}&MP3_ID={1}&timestamp={2}&sk={3}", PublicConfig.AppID, Cid, timestamp, PublicConfig.SK),false);
+				string json = NewC.GET_HTTP(string.Format("{0}mp3.service.example" + "/lhb.aspx?appID={1}&timestamp={3}&sign={4}&MP3_ID={2}", new object[] { PublicConfig.HttpProt, PublicConfig.AppID, Cid, timestamp, sign}),"", false);
+				Dictionary<string, object> dictionary = JsonToDictionary.JsonToObject<Dictionary<string, object>>(json);
 				ReturnData result = new ReturnData();
 				result.Code = Convert.ToInt32(dictionary["Code"]);
 				result.Msg = dictionary["Msg"].ToString();
@@ -28,11 +28,11 @@ namespace DataAccess
 			{
 				// Any failure, whether network, JSON parsing or a missing key, returns Code 0 with
 				// empty Msg and Data instead of throwing.
-				ReturnData result2 = new ReturnData();
-				result2.Code = 0;
-				result2.Msg = string.Empty;
-				result2.Data = string.Empty;
-				return result2;
+				ReturnData result = new ReturnData();
+				result.Code = 0;
+				result.Msg = string.Empty;
+				result.Data = string.Empty;
+				return result;
 			}
 		}
 
@@ -41,26 +41,26 @@ namespace DataAccess
 		public static void AnalysisClick(int CID, int Type = 0)
 		{
 			// Runs on its own thread so the caller never waits on the statistics POST.
-			new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(Thread1)).Start(new object[]
+			new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(SendClick)).Start(new object[]
 			{
 				CID,
 				Type
 			});
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private static void Thread1(object o)
+		private static void SendClick(object o)
 		{
 			// Index order comes from AnalysisClick: 0 is CID, 1 is Type.
-			int _Type = (int)((object[])o)[1];
-			int _CID = (int)((object[])o)[0];
-			string _key = string.Format("{0}_{1}", _CID, _Type);
+			int type = (int)((object[])o)[1];
+			int cid = (int)((object[])o)[0];
+			string key = string.Format("{0}_{1}", cid, type);
 			// The key pairs CID with Type, so each combination is reported once per run.
-			if (PublicConfig.analysisClickList.Contains(_key))
+			if (PublicConfig.analysisClickList.Contains(key))
 			{
 				return;
 			}
-			PublicConfig.analysisClickList.Add(_key);
-			NewC.POST_HTTP(PublicConfig.HttpProt + "stats.service.example/app/api", string.Format("Tip=IP&IP={0}&CID={1}", _CID, _Type), "", false);
+			PublicConfig.analysisClickList.Add(key);
+			NewC.POST_HTTP(PublicConfig.HttpProt + "stats.service.example/app/api", string.Format("Tip=IP&IP={0}&CID={1}", cid, type), "", false);
 		}
 	}
 }

@@ -42,12 +42,12 @@ namespace Dal.bi
 		{
 			// Both loops run as background threads, so they never keep the process alive; they
 			// also stop once PublicVar.IsExit is set.
-			Thread val = new Thread(SignLoop);
-			val.IsBackground = true;
-			val.Start();
-			Thread val2 = new Thread(AwardLoop);
-			val2.IsBackground = true;
-			val2.Start();
+			Thread signThread = new Thread(SignLoop);
+			signThread.IsBackground = true;
+			signThread.Start();
+			Thread awardThread = new Thread(AwardLoop);
+			awardThread.IsBackground = true;
+			awardThread.Start();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -55,10 +55,10 @@ namespace Dal.bi
 		{
 			while (!PublicVar.IsExit)
 			{
-				if (PublicConfig.LiveAutoSign && !string.IsNullOrEmpty(((BiliUserInfo)PublicVar.UserInfo).UName))
+				if (PublicConfig.LiveAutoSign && !string.IsNullOrEmpty(PublicVar.UserInfo.UName))
 				{
 					// Signs once a day per user name.
-					string userAndDay = ((BiliUserInfo)PublicVar.UserInfo).UName + DateTime.Today.ToString("yyyyMMdd");
+					string userAndDay = PublicVar.UserInfo.UName + DateTime.Today.ToString("yyyyMMdd");
 					if (signUserName != userAndDay)
 					{
 						signUserName = userAndDay;
@@ -83,7 +83,7 @@ namespace Dal.bi
 				// waits the full 60 seconds before retrying.
 				try
 				{
-					if (!PublicConfig.LiveAutoGetAward || string.IsNullOrEmpty(((BiliUserInfo)PublicVar.UserInfo).UName))
+					if (!PublicConfig.LiveAutoGetAward || string.IsNullOrEmpty(PublicVar.UserInfo.UName))
 					{
 						Thread.Sleep(10000);
 						continue;
@@ -91,9 +91,9 @@ namespace Dal.bi
 
 					// The task is fetched only when the signed-in name changes; the heartbeat
 					// still goes out every pass.
-					if (awardUserName != ((BiliUserInfo)PublicVar.UserInfo).UName)
+					if (awardUserName != PublicVar.UserInfo.UName)
 					{
-						awardUserName = ((BiliUserInfo)PublicVar.UserInfo).UName;
+						awardUserName = PublicVar.UserInfo.UName;
 						RefreshTask();
 					}
 
@@ -137,28 +137,26 @@ namespace Dal.bi
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private string HttpGet(string url)
 		{
-			RestClient val = new RestClient(url);
-			val.UserAgent = PublicConfig.HTTP_UserAgent;
-			val.ReadWriteTimeout = 15000;
-			val.Timeout = 15000;
-			Uri val2 = new Uri(url);
-			RestRequest val3 = new RestRequest(Method.GET);
-			val3.AddHeader("Content-Type", "application/x-www-form-urlencoded");
+			RestClient client = new RestClient(url);
+			client.UserAgent = PublicConfig.HTTP_UserAgent;
+			client.ReadWriteTimeout = 15000;
+			client.Timeout = 15000;
+			Uri uri = new Uri(url);
+			RestRequest request = new RestRequest(Method.GET);
+			request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
 			// Origin is built from the URL's scheme and host only, so the path and query never
 			// reach it.
-			val3.AddHeader("Origin", val2.Scheme + "://" + val2.Host);
+			request.AddHeader("Origin", uri.Scheme + "://" + uri.Host);
 			// Entries without '=' throw on pair[1] and are skipped by the catch; a value keeps any
 			// '=' of its own; names containing bili_jct are never sent as cookies.
-			string[] array = PublicConfig.BilibiliCookie.Split(new char[] { ';' });
-			for (int num = 0; num < array.Length; num++)
+			foreach (string cookie in PublicConfig.BilibiliCookie.Split(new char[] { ';' }))
 			{
-				string text = array[num];
 				try
 				{
-					string[] pair = text.Split(new char[] { '=' }, 2);
+					string[] pair = cookie.Split(new char[] { '=' }, 2);
 					if (!pair[0].Contains("bili_jct"))
 					{
-						val3.AddCookie(pair[0].Trim(), pair[1].Trim());
+						request.AddCookie(pair[0].Trim(), pair[1].Trim());
 					}
 				}
 				catch
@@ -166,8 +164,8 @@ namespace Dal.bi
 				}
 			}
 
-			IRestResponse val4 = val.Execute(val3);
-			return val4.Content;
+			IRestResponse response = client.Execute(request);
+			return response.Content;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -37,20 +37,19 @@ namespace Dal.bi
                 sr.ReadToEnd();
                 ProcessCookies(response.Cookies);
             }
-            finally { if (response != null) ((IDisposable)response).Dispose(); }
+            finally { if (response != null) response.Dispose(); }
         }
 
-        private static void ProcessCookies(object o)
+        private static void ProcessCookies(CookieCollection cookies)
         {
-            CookieCollection cookies = (CookieCollection)o;
             if (cookies.Count == 0)
             {
                 return;
             }
             string str = string.Empty;
-            foreach (Cookie value in cookies)
+            foreach (Cookie cookie in cookies)
             {
-                string name = value.Name;
+                string name = cookie.Name;
                 if (name == null)
                 {
                     continue;
@@ -59,13 +58,13 @@ namespace Dal.bi
                 {
                     if (_SESSDATA == "")
                     {
-                        _SESSDATA = value.Value;
+                        _SESSDATA = cookie.Value;
                     }
                     continue;
                 }
                 if (name == LookupString(12452))
                 {
-                    str = value.Value;
+                    str = cookie.Value;
                 }
             }
             _cookie = string.Concat("SESSDATA=", _SESSDATA, LookupString(12488), str);
@@ -73,7 +72,7 @@ namespace Dal.bi
 
         private static string GetSig(out string _jd4)
         {
-            string str;
+            string sid;
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(string.Concat(PublicConfig.HttpProt, "/captcha?t=0.", new Random().NextDouble().ToString()));
             request.Headers.Add("Cookie", _cookie);
             HttpWebResponse response = (HttpWebResponse)request.GetResponse();
@@ -81,7 +80,7 @@ namespace Dal.bi
             {
                 StreamReader sr = new StreamReader(response.GetResponseStream(), Encoding.Default);
                 string text = sr.ReadToEnd();
-                str = Common.NewC.GetString(text, "setCookie('sid', '", LookupString(12628), false, 0);
+                sid = Common.NewC.GetString(text, "setCookie('sid', '", LookupString(12628), false, 0);
                 _jd4 = Common.NewC.GetString(text, "setCookie('_jd4', '", LookupString(8434), false, 0);
                 ProcessCookies(response.Cookies);
             }
@@ -89,10 +88,10 @@ namespace Dal.bi
             {
                 if (response != null)
                 {
-                    ((IDisposable)response).Dispose();
+                    response.Dispose();
                 }
             }
-            return str;
+            return sid;
         }
 
         public static Bitmap GetVerCodeImage()
@@ -102,8 +101,7 @@ namespace Dal.bi
             httpWebRequest.Referer = LookupString(12730);
             httpWebRequest.Headers.Add(LookupString(9326), PublicConfig.Accept_Language);
             httpWebRequest.UserAgent = PublicConfig.HTTP_UserAgent;
-            bool flag = _cookie == "";
-            if (!flag)
+            if (_cookie != "")
             {
                 httpWebRequest.Headers.Add("Cookie", _cookie);
             }
@@ -125,7 +123,7 @@ namespace Dal.bi
             {
                 if (httpWebResponse != null)
                 {
-                    ((IDisposable)httpWebResponse).Dispose();
+                    httpWebResponse.Dispose();
                 }
             }
         }
@@ -185,18 +183,18 @@ namespace Dal.bi
                     return dic["data"].ToString();
                 }
 
-                string[] array = (httpWebResponse.Headers.Get("Set-Cookie") ?? "").Replace("HttpOnly", "").Split(';');
-                foreach (string text3 in array)
+                string[] cookies = (httpWebResponse.Headers.Get("Set-Cookie") ?? "").Replace("HttpOnly", "").Split(';');
+                foreach (string cookie in cookies)
                 {
                     try
                     {
-                        string[] array2 = text3.Split('=');
-                        string name = array2[0].Trim();
+                        string[] pair = cookie.Split('=');
+                        string name = pair[0].Trim();
                         if (name == LookupString(13576) || name == LookupString(13592) || name == LookupString(13610))
                         {
                             continue;
                         }
-                        _cookie = string.Concat(_cookie, LookupString(13622), array2[0].Trim(), LookupString(4642), array2[1].Trim());
+                        _cookie = string.Concat(_cookie, LookupString(13622), pair[0].Trim(), LookupString(4642), pair[1].Trim());
                     }
                     catch
                     {
@@ -264,25 +262,25 @@ namespace Dal.bi
                             return dic[LookupString(2166)].ToString();
                         }
                     }
-                    string[] array = myResp.Headers["Set-Cookie"].ToString().Replace("HttpOnly", "").Split(';');
-                    foreach (string text3 in array)
+                    string[] cookies = myResp.Headers["Set-Cookie"].ToString().Replace("HttpOnly", "").Split(';');
+                    foreach (string cookie in cookies)
                     {
                         try
                         {
-                            string[] array2 = text3.Split('=');
-                            if (array2[0].Trim() == LookupString(13576))
+                            string[] pair = cookie.Split('=');
+                            if (pair[0].Trim() == LookupString(13576))
                             {
                                 continue;
                             }
-                            if (array2[0].Trim() == LookupString(13592))
+                            if (pair[0].Trim() == LookupString(13592))
                             {
                                 continue;
                             }
-                            if (array2[0].Trim() == LookupString(13610))
+                            if (pair[0].Trim() == LookupString(13610))
                             {
                                 continue;
                             }
-                            _cookie = string.Concat(_cookie, LookupString(13622), array2[0].Trim().Replace(LookupString(13906), ""), LookupString(4642), array2[1].Trim());
+                            _cookie = string.Concat(_cookie, LookupString(13622), pair[0].Trim().Replace(LookupString(13906), ""), LookupString(4642), pair[1].Trim());
                         }
                         catch
                         {
@@ -296,7 +294,7 @@ namespace Dal.bi
                 {
                     if (reader != null)
                     {
-                        ((IDisposable)reader).Dispose();
+                        reader.Dispose();
                     }
                 }
             }
@@ -315,7 +313,7 @@ namespace Dal.bi
                 Dictionary<string, object> dict = Common.JsonToDictionary.JsonToObject<Dictionary<string, object>>(tempJson);
                 string Hash = ((Dictionary<string, object>)dict["data"])["hash"].ToString();
                 string publicKey = PostEncodedBody(((Dictionary<string, object>)dict["data"])[LookupString(14068)].ToString());
-                Password = SignQuery(Hash, Password, publicKey);
+                Password = EncryptPassword(Hash, Password, publicKey);
                 key = string.Concat("appkey=", _appKey, "&captcha=", Code, LookupString(14078), UrlEncode(Password), LookupString(14102), UrlEncode(UserName));
                 string sign = ComputeMd5(key);
                 key = string.Concat(key, "&sign=", sign);
@@ -382,7 +380,7 @@ namespace Dal.bi
                     {
                         if (reader != null)
                         {
-                            ((IDisposable)reader).Dispose();
+                            reader.Dispose();
                         }
                     }
                 }
@@ -391,17 +389,16 @@ namespace Dal.bi
             {
                 if (Common.PublicConfig.Debug)
                     MessageBox.Show(ex.ToString());
-                return ex.Message.ToString();
+                return ex.Message;
             }
         }
 
         public static string UrlEncode(string str)
         {
             StringBuilder builder = new StringBuilder();
-            string text = str;
-            for (int i = 0; i < text.Length; i++)
+            for (int i = 0; i < str.Length; i++)
             {
-                char c = text[i];
+                char c = str[i];
                 if (HttpUtility.UrlEncode(c.ToString()) != c.ToString())
                 {
                     builder.Append(HttpUtility.UrlEncode(c.ToString()).ToUpper());
@@ -414,17 +411,17 @@ namespace Dal.bi
             return builder.ToString();
         }
 
-        private static string PostEncodedBody(object text) => Common.NewC.POST_HTTP(LookupString(14288), LookupString(14426) + HttpUtility.UrlEncode((string)text), string.Empty, false);
+        private static string PostEncodedBody(string text) => Common.NewC.POST_HTTP(LookupString(14288), LookupString(14426) + HttpUtility.UrlEncode(text), string.Empty, false);
 
-        private static string SignQuery(object hash, object password, object key)
+        private static string EncryptPassword(string hash, string password, string key)
         {
-            hash = UrlEncode((string)hash);
-            password = UrlEncode((string)password);
-            key = UrlEncode((string)key);
-            return Common.NewC.POST_HTTP(LookupString(14440), string.Concat(LookupString(14560), (string)hash, LookupString(14078), (string)password, LookupString(14582), (string)key), string.Empty, false);
+            hash = UrlEncode(hash);
+            password = UrlEncode(password);
+            key = UrlEncode(key);
+            return Common.NewC.POST_HTTP(LookupString(14440), string.Concat(LookupString(14560), hash, LookupString(14078), password, LookupString(14582), key), string.Empty, false);
         }
 
-        private static string ComputeMd5(object str) => Common.NewC.GetMd5((string)str + "YOUR_APP_SECRET", false).ToLower();
+        private static string ComputeMd5(string str) => Common.NewC.GetMd5(str + "YOUR_APP_SECRET", false).ToLower();
 
         private static void SaveCookieFile()
         {
