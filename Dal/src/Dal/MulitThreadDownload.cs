@@ -56,9 +56,9 @@ namespace Dal
 
         private readonly int _maxThreadNum;//可用线程数量
         private int _successfulDownload;//所在线程成功下载
-        private readonly object _minxlock;//锁对象
+        private readonly object _successLock;//锁对象
 
-        private long _saveLenth;//保存长度
+        private long _saveLength;//保存长度
         private bool _currentIsMobileUrl;//当前是否为手机下载地址
 
 
@@ -78,7 +78,7 @@ namespace Dal
 
             _successfulDownload = 0;
             _fileStreams = new List<FileStream>();
-            _minxlock = new object();
+            _successLock = new object();
             _currentIsMobileUrl = false;
             _rand = new Random();
             _tempFile = new List<string>();
@@ -115,8 +115,8 @@ namespace Dal
             WriteLog("开始下载->"+_downloadPath);
             var monitorThread = new Thread(MonitorExitPause) {IsBackground = true};
             monitorThread.Start();
-            var threadz = new Thread(InitDownInfo) {IsBackground = true};
-            threadz.Start();
+            var initThread = new Thread(InitDownInfo) {IsBackground = true};
+            initThread.Start();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -177,8 +177,7 @@ namespace Dal
                 return;//没有找到属性
             }
             NameValueCollection nameValueCollection = property.GetValue(myWebHeaderCollection, null) as NameValueCollection;
-            bool isInnerCollectionNotNull = nameValueCollection != null; //不是null
-            if (isInnerCollectionNotNull)
+            if (nameValueCollection != null) //不是null
             {
                 nameValueCollection[name] = value; //使用NameValueCollection的设值器设置值
             }
@@ -187,22 +186,19 @@ namespace Dal
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void MonitorExitPause()//监控退出暂停
         {
-            bool flag = !PublicVar.IsExit;
-
-            while (flag)
+            while (!PublicVar.IsExit)
             {
                 try
                 {
                     Thread.Sleep(1000);
-                    // Resetting this once a second is what releases the waits on _saveLenth in
+                    // Resetting this once a second is what releases the waits on _saveLength in
                     // DownloadPart.
-                    _saveLenth = 0;
+                    _saveLength = 0;
                 }
                 catch
                 {
                     //异常
                 }//结束try
-                flag = !PublicVar.IsExit;//如果通知主线程退出，则退出线程
             }
         }
 
@@ -227,9 +223,7 @@ namespace Dal
 
             // This runs after GetUrlList, which sets fileSize from the probe. If the probe found
             // nothing, fileSize is 0 and only an existing empty file would match.
-            bool flag2 = fileInfo.Exists && fileInfo.Length == fileSize;//合并前文件长度相等
-
-            if (flag2)
+            if (fileInfo.Exists && fileInfo.Length == fileSize)//合并前文件长度相等
             {
                 allDownloadSize = fileSize;//所有下载长度=文件长度
                 Thread.Sleep(1100);
@@ -239,8 +233,7 @@ namespace Dal
                 return;
             }
 
-            bool flag = list.Count == 0;//不能下载的视频
-            if (flag)
+            if (list.Count == 0)//不能下载的视频
             {
                 errorMsg = "无法获取下载链接";
                 isError = true;
@@ -272,34 +265,33 @@ namespace Dal
                 // Each of the _maxThreadNum workers gets fileSize/_maxThreadNum bytes, and the
                 // last one also takes the remainder. For example, fileSize 1000 with 3 threads
                 // gives 333 each with remainder 1, so the ranges are 0-332, 333-665 and 666-999.
-                long num2 = fileSize/_maxThreadNum;//每个线程的长度
+                long partLength = fileSize/_maxThreadNum;//每个线程的长度
 
-                long num3 = fileSize%_maxThreadNum;//余数
+                long remainder = fileSize%_maxThreadNum;//余数
 
-                List<long> list2 = new List<long>
+                List<long> bounds = new List<long>
                 {
-                    i*num2//切线程
+                    i*partLength//切线程
                 };
-                bool flag6 = _maxThreadNum - 1 == i;//最后一个线程
-                if (flag6)
+                if (_maxThreadNum - 1 == i)//最后一个线程
                 {
-                    // The last range ends at i*num2+num2+num3-1, which equals fileSize-1. The other
-                    // ranges end one byte before the next one starts, so the ranges neither
-                    // overlap nor leave gaps.
-                    list2.Add(i*num2 + num2 + num3 - 1);
+                    // The last range ends at i*partLength+partLength+remainder-1, which equals
+                    // fileSize-1. The other ranges end one byte before the next one starts, so the
+                    // ranges neither overlap nor leave gaps.
+                    bounds.Add(i*partLength + partLength + remainder - 1);
                 }
                 else
                 {
-                    list2.Add(i*num2 + num2 - 1);
+                    bounds.Add(i*partLength + partLength - 1);
                 }
                 long[] range = new[]
                 {
-                    list2[0],
-                    list2[1]
+                    bounds[0],
+                    bounds[1]
                 };
 
 
-                WriteLog(string.Format("开始新进程下载线程 从{0}到{1}", list2[0], list2[1]));
+                WriteLog(string.Format("开始新进程下载线程 从{0}到{1}", bounds[0], bounds[1]));
 
                 Thread thread = new Thread(DownFile) {IsBackground = true};
                 threads.Add(thread);
@@ -318,42 +310,41 @@ namespace Dal
         {
             string path = (o as object[])[0] as string;
             long[] range = (o as object[])[1] as long[];
-            long num = range[1] - range[0];
-            long num2 = num;
-            long _num3 =  (long) (PublicConfig.DLength*1024.0*1024.0);
+            long length = range[1] - range[0];
+            long left = length;
+            long chunkSize =  (long) (PublicConfig.DLength*1024.0*1024.0);
             List<string> list = new List<string>();//分段临时文件
 
-            while (num2 >= 0L)
+            while (left >= 0L)
             {
                 if (isPause)
                 {
                     OnExit();
                     return;
                 }
-                // Each chunk covers _num3 bytes, counting from the range start. With DLength 1
+                // Each chunk covers chunkSize bytes, counting from the range start. With DLength 1
                 // (1048576 bytes) and range[0] 0, the first chunk is 0-1048575 and the second is
                 // 1048576-2097151, and any chunk is clamped to range[1].
-                long end = num - num2 + _num3 + range[0] - 1L;
+                long end = length - left + chunkSize + range[0] - 1L;
                 if (end > range[1])
                 {
                     end = range[1];
                 }
                 long[] subRange = new[]
                 {
-                    num - num2 + range[0],
+                    length - left + range[0],
                     end
                 };
-                // num2 drops by a whole chunk even when the chunk was clamped, so after the last
+                // left drops by a whole chunk even when the chunk was clamped, so after the last
                 // chunk it goes negative and the loop ends; at 0 one byte, range[1], is left.
-                num2 -= _num3;
+                left -= chunkSize;
 
                 // The chunk file name carries its own byte bounds, so a rerun that finds a chunk
                 // file of the right length skips downloading it again.
                 string text = string.Format("{0}_{1}-{2}.temp", path.Replace(".temp", ""), subRange[0], subRange[1]);
                 list.Add(text);
 
-                bool flag4 = DownloadPart(GetUrlList(), text, subRange);
-                if (!flag4)
+                if (!DownloadPart(GetUrlList(), text, subRange))
                 {
                     errorMsg = "下载失败";
                     if (!isPause)
@@ -380,7 +371,7 @@ namespace Dal
             bool lockTaken = false;
             try
             {
-                Monitor.Enter(_minxlock, ref lockTaken);
+                Monitor.Enter(_successLock, ref lockTaken);
 
                 //修改_successfulDownload
                 _successfulDownload++;
@@ -397,10 +388,9 @@ namespace Dal
             }
             finally
             {
-                bool flag7 = lockTaken;
-                if (flag7)
+                if (lockTaken)
                 {
-                    Monitor.Exit(_minxlock);
+                    Monitor.Exit(_successLock);
                 }
             }
         }
@@ -430,13 +420,11 @@ namespace Dal
                     // The first link to answer sets fileSize while it is still 0. Any other link
                     // is kept only if its ContentLength matches, so all threads fetch the same
                     // file.
-                    bool flag3 = fileSize == 0L;
-                    if (flag3)
+                    if (fileSize == 0L)
                     {
                         fileSize = httpWebResponse.ContentLength;
                     }
-                    bool flag4 = httpWebResponse.ContentLength == fileSize;
-                    if (flag4)
+                    if (httpWebResponse.ContentLength == fileSize)
                     {
                         downUrls.Add(x);
                     }
@@ -456,16 +444,16 @@ namespace Dal
         {
             try
             {
-                int num = 0;
-                List<string> list;
-                List<string> list2;
+                int tries = 0;
+                List<string> urls;
+                List<string> downUrls;
                 while (true)
                 {
                     BiliDownInfo biliDownInfo = null;
-                    // num is not reset inside the outer loop, so there are at most 10 GetDownInfo
+                    // tries is not reset inside the outer loop, so there are at most 10 GetDownInfo
                     // calls in total. After that an empty Durls reaches the indexing below, and
                     // the catch returns the last known links.
-                    while ((biliDownInfo == null || biliDownInfo.Durls.Count == 0) && num++ < 10)
+                    while ((biliDownInfo == null || biliDownInfo.Durls.Count == 0) && tries++ < 10)
                     {
                         biliDownInfo = Bilibili.GetDownInfo(_downInfo.Pinfo,
                             _downInfo.Have1080P && _downInfo.Is1080P);
@@ -483,49 +471,48 @@ namespace Dal
                             Thread.Sleep(1000);
                         }
                     }
-                    list = new List<string>(); //用于返回的下载链接
-                    list2 = new List<string>();
-                    var temp = new List<string>(); //mcdn链接
+                    urls = new List<string>(); //用于返回的下载链接
+                    downUrls = new List<string>();
+                    var mcdnUrls = new List<string>(); //mcdn链接
                     // partIndex selects which entry of Durls this instance downloads. An index out
                     // of range lands in the catch.
                     foreach (string text in biliDownInfo.Durls[partIndex].Urls)
                     {
                         //根据URL判断是否是mcdn视频
                         Uri uri = new Uri(text);
-                        bool flag2 = !uri.Host.ToLower().Contains("mcdn");
-                        if (flag2)
+                        if (!uri.Host.ToLower().Contains("mcdn"))
                         {
-                            list.Add(text);
+                            urls.Add(text);
                         }
                         else
                         {
-                            temp.Add(text);
+                            mcdnUrls.Add(text);
                         }
                     }
                     // Hosts containing "mcdn" go last, so the other hosts are probed and used
                     // first.
-                    list.AddRange(temp);//mcdn链接放到最后
+                    urls.AddRange(mcdnUrls);//mcdn链接放到最后
 
                     _filterUrl = new SystemDelegateFilterUrl(GetDownUrls);
-                    _filterUrl(list, list2);
+                    _filterUrl(urls, downUrls);
                     // If no link passes the probe, the previous working list is reused. If that is
                     // empty too, the loop waits 5 seconds and asks again, without limit.
-                    if (list2.Count == 0)
+                    if (downUrls.Count == 0)
                     {
-                        list2 = _currentDownurls;
+                        downUrls = _currentDownurls;
                     }
                     else
                     {
-                        _currentDownurls = list2;
+                        _currentDownurls = downUrls;
                     }
-                    if (list2.Count != 0)
+                    if (downUrls.Count != 0)
                     {
                         break;
                     }
                     Thread.Sleep(5000);
                 }
-                Debug.WriteLine("当前下载链接" + list2[0]);
-                return list2;
+                Debug.WriteLine("当前下载链接" + downUrls[0]);
+                return downUrls;
             }
             catch
             {
@@ -550,11 +537,11 @@ namespace Dal
                 }
                 if (isPause) return false;//暂停
 
-                long num = range[1] - range[0]; //获得下载长度
+                long length = range[1] - range[0]; //获得下载长度
                 counter = 0L;//已下载长度归零
                 int exception = 0;//错误次数
 
-                while (counter < num)
+                while (counter < length)
                 {
                     // On a retry the bytes counted by the failed attempt are taken back out of
                     // allDownloadSize, so progress does not count them twice.
@@ -562,9 +549,8 @@ namespace Dal
                     counter = 0L;
 
                     FileInfo fileInfo = new FileInfo(path);
-                    // Range bounds are inclusive, so a complete chunk holds num+1 bytes.
-                    bool flag = fileInfo.Exists && fileInfo.Length == num + 1;//临时文件存在且长度符合
-                    if (flag)
+                    // Range bounds are inclusive, so a complete chunk holds length+1 bytes.
+                    if (fileInfo.Exists && fileInfo.Length == length + 1)//临时文件存在且长度符合
                     {
                         Interlocked.Add(ref allDownloadSize, fileInfo.Length);//添加到下载长度
                         WriteLog(path + "临时文件已存在");
@@ -623,9 +609,9 @@ namespace Dal
                                 PublicVar.DownLength += readBytesSize;
                             }
 
-                            // This wait depends on _saveLenth staying at or below 350 KB.
+                            // This wait depends on _saveLength staying at or below 350 KB.
                             // MonitorExitPause sets it back to zero every second.
-                            while (_saveLenth > 1024*350)
+                            while (_saveLength > 1024*350)
                             {
                                 Thread.Sleep(100);
                             }
@@ -655,7 +641,7 @@ namespace Dal
                     }
 
                     //判断下载是否完成
-                    if (counter == num + 1)
+                    if (counter == length + 1)
                     {
                         WriteLog(path + "下载完成");
                         return true;
@@ -720,21 +706,19 @@ namespace Dal
                                     // Reads are at most 100 KB. The last read can return fewer
                                     // bytes, and ReadBytes writes only what it returned, so the
                                     // loop still copies the whole file.
-                                    int num = (fileStream.Length < 102400) ? (int) fileStream.Length : 102400; //取得单次读取长度
-                                    long num2 = fileStream.Length; //剩余长度
-                                    while (num2 > 0L)
+                                    int readSize = (fileStream.Length < 102400) ? (int) fileStream.Length : 102400; //取得单次读取长度
+                                    long left = fileStream.Length; //剩余长度
+                                    while (left > 0L)
                                     {
-                                        binaryWriter.Write(binaryReader.ReadBytes(num)); //多次压内容到最终文件
-                                        num2 -= (long) num;
+                                        binaryWriter.Write(binaryReader.ReadBytes(readSize)); //多次压内容到最终文件
+                                        left -= readSize;
                                     }
-                                    bool flag2 = binaryReader != null;
-                                    if (flag2)
+                                    if (binaryReader != null)
                                     {
                                         binaryReader.Close();
                                     }
                                 }
-                                bool flag3 = fileStream != null;
-                                if (flag3)
+                                if (fileStream != null)
                                 {
                                     fileStream.Close();
                                 }
@@ -766,8 +750,7 @@ namespace Dal
                         }
                     }
                 }
-                bool flag4 = binaryWriter != null;
-                if (flag4)
+                if (binaryWriter != null)
                 {
                     binaryWriter.Close();
                 }
