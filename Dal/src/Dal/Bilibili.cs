@@ -14,18 +14,18 @@ namespace Dal
     public static partial class Bilibili
     {
         readonly static string[] BlockWords = { "BASE+", "lowbase", "medium", "high", "ultra", "1080P+", "4K", "Dolby" };
-        static Dictionary<int, int> Dic = new Dictionary<int, int>();
+        static Dictionary<int, int> AnimeCids = new Dictionary<int, int>();
         readonly static string DurlPattern = Common.Language.Str("Reg5");
         /// <summary>
         /// 判断是否包含禁用词
         /// </summary>
         /// <param name="str"></param>
         /// <returns></returns>
-        private static bool IsContain(object str)
+        private static bool IsContain(string str)
         {
             foreach (var x in BlockWords)
             {
-                if (((string)str).Contains(x))
+                if (str.Contains(x))
                 {
                     return true;
                 }
@@ -78,11 +78,11 @@ namespace Dal
             // again under it.
             if (html.Contains("Episodes"))
             {
-                var vx = Common.NewC.GetString(html.ToLower(), Common.Language.Str("Reg1"), Common.Language.Str("Reg2"), false, 0);
+                var epText = Common.NewC.GetString(html.ToLower(), Common.Language.Str("Reg1"), Common.Language.Str("Reg2"), false, 0);
                 int ep;
                 // The replacement id must parse as an int, otherwise the lookup fails with an
                 // error.
-                if (!Int32.TryParse(vx, out ep)) throw new Exception(Common.Language.Str("Err"));
+                if (!Int32.TryParse(epText, out ep)) throw new Exception(Common.Language.Str("Err"));
                 Av = ep;
                 html = Common.NewC.GET_HTTP(string.Format(Common.Language.Str("APIBArea"), Common.PublicConfig.HttpProt, Av), Common.PublicConfig.BilibiliCookie, false);
             }
@@ -102,9 +102,9 @@ namespace Dal
                 html = Common.NewC.GET_HTTP(string.Format(Common.Language.Str("APIBArea"), Common.PublicConfig.HttpProt, Av), Common.PublicConfig.BilibiliCookie, false);
                 if (html.Contains("Episodes"))
                 {
-                    var vx = Common.NewC.GetString(html.ToLower(), Common.Language.Str("Reg1"), Common.Language.Str("Reg2"), false, 0);
+                    var epText = Common.NewC.GetString(html.ToLower(), Common.Language.Str("Reg1"), Common.Language.Str("Reg2"), false, 0);
                     int ep;
-                    if (!Int32.TryParse(vx, out ep)) throw new Exception(Common.Language.Str("Err"));
+                    if (!Int32.TryParse(epText, out ep)) throw new Exception(Common.Language.Str("Err"));
                     Av = ep;
                     html = Common.NewC.GET_HTTP(string.Format(Common.Language.Str("APIBArea"), Common.PublicConfig.HttpProt, Av), Common.PublicConfig.BilibiliCookie, false);
                 }
@@ -114,23 +114,23 @@ namespace Dal
         }
 
         /// <summary>
-        /// Design extracts segment matches from a play-URL response. A JSON body is first converted
-        /// to XML so that the same patterns apply. Several patterns are tried in turn until one
-        /// matches.
+        /// MatchSegments extracts segment matches from a play-URL response. A JSON body is first
+        /// converted to XML so that the same patterns apply. Several patterns are tried in turn
+        /// until one matches.
         /// </summary>
-        private static MatchCollection Design(string html, int Qu, out string[] debug)
+        private static MatchCollection MatchSegments(string html, int Qu, out string[] streamUrls)
         {
-            debug = null;
+            streamUrls = null;
             if (html.StartsWith(Common.Language.Str("Reg_Json")))
             {
-                html = (string)Common.JsonToDictionary.Json2Xml(html);
+                html = Common.JsonToDictionary.Json2Xml(html);
             }
             html = html.Replace(Common.Language.Str("Reg_Rep1"), Common.Language.Str("Reg_Rep1To"));
             html = html.Replace(Common.Language.Str("Reg_Rep2"), Common.Language.Str("Reg_Rep2To"));
             MatchCollection matchs = Regex.Matches(html, Common.Language.Str("Reg3"), RegexOptions.IgnoreCase);
             if (matchs.Count == 0)
             {
-                if (((string)Common.NewC.GetString(html, Common.Language.Str("Reg15"), Common.Language.Str("Reg15_2"), false, 0)).Contains(Common.Language.Str("Reg4")))
+                if (Common.NewC.GetString(html, Common.Language.Str("Reg15"), Common.Language.Str("Reg15_2"), false, 0).Contains(Common.Language.Str("Reg4")))
                 {
                     matchs = Regex.Matches(html, Common.Language.Str("Reg5"), RegexOptions.IgnoreCase);
                 }
@@ -151,29 +151,29 @@ namespace Dal
             }
             if (matchs.Count == 0)
             {
-                string Html = (string)Common.NewC.GetLastString(html, Common.Language.Str("Reg12"), Common.Language.Str("Reg13"), true, 0);
+                string Html = Common.NewC.GetLastString(html, Common.Language.Str("Reg12"), Common.Language.Str("Reg13"), true, 0);
                 matchs = Regex.Matches(Html, Common.Language.Str("Reg6"), RegexOptions.IgnoreCase);
             }
             // The extra stream URLs are collected only when something matched and the marker for
-            // the separate-stream layout is present. Otherwise debug stays null.
+            // the separate-stream layout is present. Otherwise streamUrls stays null.
             if (matchs.Count <= 0 || !html.Contains(Common.Language.Str("Reg12")))
             {
                 return matchs;
             }
             try
             {
-                MatchCollection m3 = Regex.Matches(html, Common.Language.Str("Reg14"), RegexOptions.IgnoreCase);
-                if (m3.Count > 0)
+                MatchCollection streamBlocks = Regex.Matches(html, Common.Language.Str("Reg14"), RegexOptions.IgnoreCase);
+                if (streamBlocks.Count > 0)
                 {
-                    string Html = m3[0].ToString();
+                    string Html = streamBlocks[0].ToString();
                     MatchCollection baseUrls = Regex.Matches(Html, Common.Language.Str("Reg9"), RegexOptions.IgnoreCase);
-                    // debug gets one entry per base URL in the first stream block, in document
-                    // order.
-                    debug = new string[baseUrls.Count];
+                    // streamUrls gets one entry per base URL in the first stream block, in
+                    // document order.
+                    streamUrls = new string[baseUrls.Count];
                     int i = 0;
                     while (i < baseUrls.Count)
                     {
-                        debug[i] = baseUrls[i].Groups[1].ToString().Replace(Common.Language.Str("Reg10"), Common.Language.Str("Reg11"));
+                        streamUrls[i] = baseUrls[i].Groups[1].ToString().Replace(Common.Language.Str("Reg10"), Common.Language.Str("Reg11"));
                         i++;
                     }
                 }
@@ -206,7 +206,7 @@ namespace Dal
             // set still reads as zero matches. That sends the request to the helper server, or on
             // to the next stage.
             MatchCollection match = Regex.Matches("", Common.Language.Str("Reg_Empty"));
-            string[] debug = null;
+            string[] streamUrls = null;
             BiliDownInfo info = new BiliDownInfo();
             info.CID = cid;
             info.Durls = new List<DownInfoDurl>();
@@ -253,12 +253,12 @@ namespace Dal
                 if (string.IsNullOrEmpty(Provinces))
                 {
                     html = Common.NewC.GET_HTTP(url, Common.PublicConfig.BilibiliCookie, true);
-                    match = Design(html, Qu, out debug);
+                    match = MatchSegments(html, Qu, out streamUrls);
                 }
                 if (match.Count == 0 && Common.PublicConfig.UseHelpClient && Common.SocketClient.IsConnect)
                 {
                     html = Common.SocketClient.NeedHelp(url, needBigVip, Provinces);
-                    match = Design(html, Qu, out debug);
+                    match = MatchSegments(html, Qu, out streamUrls);
                 }
                 if (match.Count > 0)
                 {
@@ -284,7 +284,7 @@ namespace Dal
                     // This response marker skips the web stage and jumps straight to mobile. It
                     // also bypasses the helper server for the TV stage.
                     if (html.Contains(Common.Language.Str("Reg_Tv_Skip"))) skip = true;
-                    else match = Design(html, Qu, out debug);
+                    else match = MatchSegments(html, Qu, out streamUrls);
                 }
                 if (skip)
                 {
@@ -295,7 +295,7 @@ namespace Dal
                     if (match.Count == 0 && Common.PublicConfig.UseHelpClient && Common.SocketClient.IsConnect)
                     {
                         html = Common.SocketClient.NeedHelp(url, needBigVip, Provinces);
-                        match = Design(html, Qu, out debug);
+                        match = MatchSegments(html, Qu, out streamUrls);
                     }
                     if (match.Count > 0)
                     {
@@ -313,8 +313,8 @@ namespace Dal
                 {
                     html = Common.NewC.GET_HTTP(url, "", true);
                     // The web and old endpoints are matched with the raw segment pattern. The
-                    // other endpoints go through Design, which also handles JSON and separate
-                    // audio streams.
+                    // other endpoints go through MatchSegments, which also handles JSON and
+                    // separate audio streams.
                     match = Regex.Matches(html, DurlPattern);
                 }
                 if (match.Count == 0 && Common.PublicConfig.UseHelpClient && Common.SocketClient.IsConnect)
@@ -336,12 +336,12 @@ namespace Dal
                 if (string.IsNullOrEmpty(Provinces))
                 {
                     html = Common.NewC.GET_HTTP(url, Common.PublicConfig.BilibiliCookie, true);
-                    match = Design(html, Qu, out debug);
+                    match = MatchSegments(html, Qu, out streamUrls);
                 }
                 if (match.Count == 0 && Common.PublicConfig.UseHelpClient && Common.SocketClient.IsConnect)
                 {
                     html = Common.SocketClient.NeedHelp(url, needBigVip, Provinces);
-                    match = Design(html, Qu, out debug);
+                    match = MatchSegments(html, Qu, out streamUrls);
                 }
                 if (match.Count > 0)
                 {
@@ -404,20 +404,20 @@ namespace Dal
                     Order = m.Groups.Count > 1 ? Convert.ToInt32(m.Groups[1].Value) : 0,
                     Length = m.Groups.Count > 1 ? Convert.ToInt64(m.Groups[2].Value) : 0L,
                     Size = m.Groups.Count > 1 ? Convert.ToInt64(m.Groups[3].Value) : Common.NewC.GetFileLength(result[0]),
-                    VideoAndAudio = debug != null,
+                    VideoAndAudio = streamUrls != null,
                     Urls = result
                 });
-                // When Design found separate streams, each segment gets a second entry holding
-                // those URLs, marked VideoAndAudio.
-                if (debug != null)
+                // When MatchSegments found separate streams, each segment gets a second entry
+                // holding those URLs, marked VideoAndAudio.
+                if (streamUrls != null)
                 {
                     info.Durls.Add(new DownInfoDurl()
                     {
                         Order = 0,
                         Length = 0L,
-                        Size = Common.NewC.GetFileLength(debug[0]),
+                        Size = Common.NewC.GetFileLength(streamUrls[0]),
                         VideoAndAudio = true,
-                        Urls = debug
+                        Urls = streamUrls
                     });
                 }
             }
@@ -458,7 +458,7 @@ namespace Dal
             {
                 Pinfo.Qu = 80;
             }
-            if (Pinfo.Cids != null && ((Array)Pinfo.Cids).Length != 0)
+            if (Pinfo.Cids != null && Pinfo.Cids.Length != 0)
             {
                 info = GetDownInfo(Pinfo.Av, Pinfo.Cids, Pinfo.IsMp4, Pinfo.Qu, Pinfo.Provinces, is1080P);
             }
@@ -501,8 +501,8 @@ namespace Dal
         private static string BuildQuery(IDictionary<string, string> paramDic)
         {
             StringBuilder Params = new StringBuilder();
-            var Dics = paramDic.OrderBy(o => o.Key);
-            foreach (var item in Dics)
+            var sorted = paramDic.OrderBy(o => o.Key);
+            foreach (var item in sorted)
             {
                 Params.Append(item.Key + Common.Language.Str("Reg_Equal") + item.Value + Common.Language.Str("Reg11"));
             }
@@ -524,30 +524,30 @@ namespace Dal
             }
             string Url = string.Format(Common.Language.Str("URL_GetFolder"), Common.PublicConfig.HttpProt, Mid);
             string Html = Common.NewC.GET_HTTP(Url, Common.PublicConfig.BilibiliCookie, false);
-            Dictionary<string, object> Var = Common.JsonToDictionary.JsonToObject<Dictionary<string, object>>(Html);
-            Dictionary<string, Dictionary<string, string>> Vs = new Dictionary<string, Dictionary<string, string>>();
+            Dictionary<string, object> result = Common.JsonToDictionary.JsonToObject<Dictionary<string, object>>(Html);
+            Dictionary<string, Dictionary<string, string>> folders = new Dictionary<string, Dictionary<string, string>>();
             // The Code entry always holds the Mid, even when the request fails. GetFolderVideo
             // reads the Mid back from it.
-            Vs.Add(Common.Language.Str("Code"), new Dictionary<string, string>() { { Common.Language.Str("Mid"), Mid.ToString() } });
-            if (Var[Common.Language.Str("StatusCode")].ToString() != Common.Language.Str("Ok")) return Vs;
+            folders.Add(Common.Language.Str("Code"), new Dictionary<string, string>() { { Common.Language.Str("Mid"), Mid.ToString() } });
+            if (result[Common.Language.Str("StatusCode")].ToString() != Common.Language.Str("Ok")) return folders;
 
-            ArrayList Data = Var["data"] as ArrayList;
+            ArrayList data = result["data"] as ArrayList;
 
-            int Count = Data.Count;
+            int Count = data.Count;
 
             // Folders are keyed by a countdown string. With 3 folders the first one is "3" and the
             // last one is "1".
-            foreach (Dictionary<string, object> item in Data)
+            foreach (Dictionary<string, object> item in data)
             {
                 String Fid = item[Common.Language.Str("Fid")].ToString();
                 String Maxd = item[Common.Language.Str("Maxd")].ToString();
                 String Media_Count = item[Common.Language.Str("Media_count")].ToString();
                 String Title = item[Common.Language.Str("Title")].ToString();
                 Dictionary<string, string> dics = new Dictionary<string, string>() { { Common.Language.Str("Fid"), Fid }, { Common.Language.Str("Media_count"), Media_Count }, { Common.Language.Str("Title"), Title }, { Common.Language.Str("Maxd"), Maxd } };
-                Vs.Add(Count.ToString(), dics);
+                folders.Add(Count.ToString(), dics);
                 Count--;
             }
-            return Vs;
+            return folders;
         }
         /// <summary>
         /// 获取文件夹视频列表
@@ -569,7 +569,7 @@ namespace Dal
             int Count = Convert.ToInt32(FidArry[InputCode][Common.Language.Str("Media_count")]) / 30;
             if (Convert.ToInt32(FidArry[InputCode][Common.Language.Str("Media_count")]) % 30 > 0) Count++;
             int index = 1;
-            Dictionary<string, Dictionary<string, string>> vs = new Dictionary<string, Dictionary<string, string>>();
+            Dictionary<string, Dictionary<string, string>> videos = new Dictionary<string, Dictionary<string, string>>();
 
             // Pages are requested from the last one down to page 1. Results are numbered from 1 in
             // the order they arrive.
@@ -577,13 +577,11 @@ namespace Dal
             {
                 string Url = string.Format(Common.Language.Str("URL_GetFolderVideo"), Common.PublicConfig.HttpProt, FidArry[Common.Language.Str("Code")][Common.Language.Str("Mid")], Fid, Count);
                 string Html = Common.NewC.GET_HTTP(Url, Common.PublicConfig.BilibiliCookie, false);
-                Dictionary<string, object> Var = Common.JsonToDictionary.JsonToObject<Dictionary<string, object>>(Html);
-                if (Var[Common.Language.Str("StatusCode")].ToString() == Common.Language.Str("Ok"))
+                Dictionary<string, object> result = Common.JsonToDictionary.JsonToObject<Dictionary<string, object>>(Html);
+                if (result[Common.Language.Str("StatusCode")].ToString() == Common.Language.Str("Ok"))
                 {
-                    Dictionary<string, object> Data = Var["data"] as Dictionary<string, object>;
-                    ArrayList Medias = Data["medias"] as ArrayList;
-
-                    int medias_len = Medias.Count;
+                    Dictionary<string, object> data = result["data"] as Dictionary<string, object>;
+                    ArrayList Medias = data["medias"] as ArrayList;
 
                     foreach (Dictionary<string, object> item in Medias)
                     {
@@ -592,21 +590,20 @@ namespace Dal
                         String videoTitle = item["title"].ToString();
                         String Attr = item["attr"].ToString();
                         Dictionary<string, object> Media_owner = item["upper"] as Dictionary<string, object>;
-                        Dictionary<string, string> vss = new Dictionary<string, string>() { { "id", Media_Id }, { "bvid", Bvid }, { "title", videoTitle }, { "attr", Attr }, { "name", Media_owner["name"].ToString() } };
+                        Dictionary<string, string> video = new Dictionary<string, string>() { { "id", Media_Id }, { "bvid", Bvid }, { "title", videoTitle }, { "attr", Attr }, { "name", Media_owner["name"].ToString() } };
                         if (filter)
                         {
                             // With filter set, only items whose attr is 0 are kept. Skipped items
                             // still advance the index, so the keys can have gaps.
-                            if (Convert.ToInt32(Attr) == 0) vs.Add(index.ToString(), vss);
+                            if (Convert.ToInt32(Attr) == 0) videos.Add(index.ToString(), video);
                         }
-                        else vs.Add(index.ToString(), vss);
+                        else videos.Add(index.ToString(), video);
                         index++;
-                        medias_len++;
                     }
                 }
                 Count--;
             }
-            return vs;
+            return videos;
         }
 
         /// <summary>
@@ -624,43 +621,41 @@ namespace Dal
             int pagecount = 0;
             string Url = string.Format(Common.Language.Str("URL_GetUpVideo"), Common.PublicConfig.HttpProt, Mid);
             string Html = Common.NewC.GET_HTTP(Url, Common.PublicConfig.BilibiliCookie, false);
-            Dictionary<string, object> Var = Common.JsonToDictionary.JsonToObject<Dictionary<string, object>>(Html);
+            Dictionary<string, object> result = Common.JsonToDictionary.JsonToObject<Dictionary<string, object>>(Html);
             // The page count comes from the first request. If its status is not OK, the count
             // stays 0 and an empty result is returned.
-            if (Var[Common.Language.Str("Up_StatusCode")].ToString() == Common.Language.Str("Up_Ok"))
+            if (result[Common.Language.Str("Up_StatusCode")].ToString() == Common.Language.Str("Up_Ok"))
             {
-                Dictionary<string, object> Data = Var["data"] as Dictionary<string, object>;
-                pagecount = Convert.ToInt32(Data["pages"]);
+                Dictionary<string, object> data = result["data"] as Dictionary<string, object>;
+                pagecount = Convert.ToInt32(data["pages"]);
             }
             int index = 1;
-            Dictionary<string, Dictionary<string, string>> vs = new Dictionary<string, Dictionary<string, string>>();
+            Dictionary<string, Dictionary<string, string>> videos = new Dictionary<string, Dictionary<string, string>>();
             // Like the folder list, pages are fetched from the highest one down, and each item's
             // key is a running index starting at 1.
             while (pagecount > 0)
             {
                 string Url2 = string.Format(Common.Language.Str("URL_GetUpVideoPage"), Common.PublicConfig.HttpProt, Mid, pagecount);
                 string Html2 = Common.NewC.GET_HTTP(Url2, Common.PublicConfig.BilibiliCookie, false);
-                Dictionary<string, object> Var2 = Common.JsonToDictionary.JsonToObject<Dictionary<string, object>>(Html2);
-                if (Var2[Common.Language.Str("Up_StatusCode")].ToString() == Common.Language.Str("Up_Ok"))
+                Dictionary<string, object> pageResult = Common.JsonToDictionary.JsonToObject<Dictionary<string, object>>(Html2);
+                if (pageResult[Common.Language.Str("Up_StatusCode")].ToString() == Common.Language.Str("Up_Ok"))
                 {
-                    Dictionary<string, object> Data2 = Var2["data"] as Dictionary<string, object>;
-                    ArrayList Detail = Data2[Common.Language.Str("UpString")] as ArrayList;
+                    Dictionary<string, object> pageData = pageResult["data"] as Dictionary<string, object>;
+                    ArrayList Detail = pageData[Common.Language.Str("UpString")] as ArrayList;
 
-                    int len = Detail.Count;
                     foreach (Dictionary<string, object> item in Detail)
                     {
                         String Aid = item["id"].ToString();
                         String videoTitle = item["title"].ToString();
                         String Bvids = item[Common.Language.Str("Bvid")].ToString();
-                        Dictionary<string, string> vss = new Dictionary<string, string>() { { "id", Aid }, { "title", videoTitle }, { Common.Language.Str("Bvid"), Bvids } };
-                        vs.Add(index.ToString(), vss);
+                        Dictionary<string, string> video = new Dictionary<string, string>() { { "id", Aid }, { "title", videoTitle }, { Common.Language.Str("Bvid"), Bvids } };
+                        videos.Add(index.ToString(), video);
                         index++;
-                        len--;
                     }
                 }
                 pagecount--;
             }
-            return vs;
+            return videos;
         }
 
         /// <summary>
@@ -681,32 +676,32 @@ namespace Dal
             {
                 return -1;
             }
-            MatchCollection matche = Regex.Matches(Html, Common.Language.Str("Reg51"));
-            if (matche.Count == 0)
+            MatchCollection matches = Regex.Matches(Html, Common.Language.Str("Reg51"));
+            if (matches.Count == 0)
             {
-                matche = Regex.Matches(Html, Common.Language.Str("Reg52"));
+                matches = Regex.Matches(Html, Common.Language.Str("Reg52"));
                 typeCode = CheckResult.CheckType.IsBanground;
             }
-            if (matche.Count == 0)
+            if (matches.Count == 0)
             {
-                matche = Regex.Matches(Html, Common.Language.Str("Reg53"));
+                matches = Regex.Matches(Html, Common.Language.Str("Reg53"));
             }
-            if (matche.Count == 0)
+            if (matches.Count == 0)
             {
-                matche = Regex.Matches(Html, Common.Language.Str("Reg53_2"));
+                matches = Regex.Matches(Html, Common.Language.Str("Reg53_2"));
             }
-            if (matche.Count == 0)
+            if (matches.Count == 0)
             {
-                matche = Regex.Matches(Html, Common.Language.Str("Reg53_3"));
+                matches = Regex.Matches(Html, Common.Language.Str("Reg53_3"));
             }
-            if (matche.Count == 0)
+            if (matches.Count == 0)
             {
                 return -2;
             }
-            return Convert.ToInt32(matche[0].Groups[1].Value);
+            return Convert.ToInt32(matches[0].Groups[1].Value);
         }
 
-        static Dictionary<string, object> GetTypeVar(int Id, CheckResult.CheckType s)
+        static Dictionary<string, object> GetTypeVar(int Id, CheckResult.CheckType type)
         {
             string url = string.Format(Common.Language.Str("Reg55"), Id, Common.PublicConfig.HttpProt);
             string Html = Common.NewC.GET_HTTP(url, "", false);
@@ -727,7 +722,7 @@ namespace Dal
         {
             string url = string.Format(Common.Language.Str("Http_API_Anime"), typeid, Common.PublicConfig.HttpProt);
             var Html = Common.NewC.GET_HTTP(url, "", false);
-            int epId = Convert.ToInt32((string)Common.NewC.GetString(Html, Common.Language.Str("Reg60"), Common.Language.Str("Reg61"), false, 0));
+            int epId = Convert.ToInt32(Common.NewC.GetString(Html, Common.Language.Str("Reg60"), Common.Language.Str("Reg61"), false, 0));
             return epId;
         }
         /// <summary>
@@ -788,7 +783,7 @@ namespace Dal
             sp.Episodes = result[Common.Language.Str("Reg78")] as ArrayList;
             BangUrl = string.Format(Common.Language.Str("Http_api_season"), Common.PublicConfig.HttpProt, sp.SpID);
             Html = Common.NewC.GET_HTTP(BangUrl, "", false);
-            var v1 = Common.JsonToDictionary.JsonToObject<Dictionary<string, object>>(Html);
+            var season = Common.JsonToDictionary.JsonToObject<Dictionary<string, object>>(Html);
 
             // The episode dictionaries are changed in place. Missing aid and ep-id keys are copied
             // from the existing id fields, and the display index is rebuilt. Episodes that already
@@ -809,20 +804,20 @@ namespace Dal
                 {
                     continue;
                 }
-                item[Common.Language.Str("Reg79")] = GetCidForEpisode(v1, item[Common.Language.Str("Reg72")].ToString());
+                item[Common.Language.Str("Reg79")] = GetCidForEpisode(season, item[Common.Language.Str("Reg72")].ToString());
             }
             return sp;
         }
 
         /// <summary>
-        /// This returns the cid of the first season entry whose ep-id equals s, or 0 if none
+        /// This returns the cid of the first season entry whose ep-id equals epId, or 0 if none
         /// matches.
         /// </summary>
-        private static int GetCidForEpisode(Dictionary<string, object> o, string s)
+        private static int GetCidForEpisode(Dictionary<string, object> season, string epId)
         {
-            foreach (Dictionary<string, object> item in (ArrayList)o[Common.Language.Str("Reg59")])
+            foreach (Dictionary<string, object> item in (ArrayList)season[Common.Language.Str("Reg59")])
             {
-                if (item[Common.Language.Str("Reg72")].ToString() == s)
+                if (item[Common.Language.Str("Reg72")].ToString() == epId)
                 {
                     return System.Convert.ToInt32(item[Common.Language.Str("Reg79")]);
                 }
@@ -842,7 +837,7 @@ namespace Dal
             try
             {
                 html = Common.NewC.GET_HTTP(string.Format(Common.Language.Str("Reg85"), Common.PublicConfig.HttpProt, movieId), "", false);
-                return System.Convert.ToInt32((string)Common.NewC.GetString(html, Common.Language.Str("Reg86"), Common.Language.Str("Reg87"), false, 0));
+                return System.Convert.ToInt32(Common.NewC.GetString(html, Common.Language.Str("Reg86"), Common.Language.Str("Reg87"), false, 0));
             }
             catch
             {
@@ -987,7 +982,7 @@ namespace Dal
         {
             // The request is tried up to 5 times. After the fifth failure an empty string is
             // returned. Data that parses to null returns null.
-            int o = 0;
+            int tries = 0;
             while (true)
             {
                 try
@@ -1000,7 +995,7 @@ namespace Dal
                 }
                 catch
                 {
-                    if (o++ > 3)
+                    if (tries++ > 3)
                     {
                         return string.Empty;
                     }
@@ -1022,22 +1017,22 @@ namespace Dal
         {
             try
             {
-                // Successful results would be served from Dic, but nothing in this code ever
-                // writes to Dic.
-                if (Dic.ContainsKey(Av)) return Dic[Av];
+                // Successful results would be served from AnimeCids, but nothing in this code ever
+                // writes to AnimeCids.
+                if (AnimeCids.ContainsKey(Av)) return AnimeCids[Av];
                 string url = string.Format(Common.Language.Str("APIBArea"), Common.PublicConfig.HttpProt, Av), html;
                 html = Common.NewC.GET_HTTP(url, Common.PublicConfig.BilibiliCookie, false);
                 html = html.Replace(Common.Language.Str("Reg112"), "");
-                var s5 = (string)Common.NewC.GetString(html, Common.Language.Str("Reg113"), Common.Language.Str("Reg114"), false, 0);
+                var ssidText = Common.NewC.GetString(html, Common.Language.Str("Reg113"), Common.Language.Str("Reg114"), false, 0);
                 int ssid = 0;
                 // A missing season id means there is no anime cid, and 0 is returned.
-                if (!string.IsNullOrEmpty(s5))
-                    ssid = Convert.ToInt32(s5);
+                if (!string.IsNullOrEmpty(ssidText))
+                    ssid = Convert.ToInt32(ssidText);
                 else
                     return 0;
                 url = string.Format(Common.Language.Str("APIBArea2"), Common.PublicConfig.HttpProt, ssid, Common.NewC.ConvertDateTimeInt(DateTime.Now));
                 html = Common.NewC.GET_HTTP(url, Common.PublicConfig.BilibiliCookie, false);
-                html = (string)Common.NewC.GetString(html, Common.Language.Str("Reg115"), Common.Language.Str("Reg116"), false, 0);
+                html = Common.NewC.GetString(html, Common.Language.Str("Reg115"), Common.Language.Str("Reg116"), false, 0);
                 var bangInfo = Common.JsonToDictionary.JsonToObject<Dictionary<string, object>>(html);
                 var result = bangInfo[Common.Language.Str("Reg59")] as Dictionary<string, object>;
                 var epsList = result[Common.Language.Str("Reg78")] as ArrayList;
@@ -1062,7 +1057,7 @@ namespace Dal
         /// <returns></returns>
         public static int GetAnimeCIDForAnimeIDAndEpisodeID(int AnimeID, int EpisodeID)
         {
-            int o = 0;
+            int tries = 0;
             while (true)
             {
                 try
@@ -1082,7 +1077,7 @@ namespace Dal
                 {
                     // The request is tried up to 4 times, 1 second apart. After that 0 is
                     // returned. A successful fetch with no matching episode also returns 0.
-                    if (!(o++ < 3))
+                    if (!(tries++ < 3))
                     {
                         return 0;
                     }
