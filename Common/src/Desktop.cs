@@ -12,7 +12,6 @@ namespace Common
         }
         private readonly string ShortcutName;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void CreateShortCut()
         {
             // The WshShell COM class is created by CLSID, and the cast on the next line throws

@@ -51,7 +51,6 @@ namespace Common
         /// </summary>
         public static string Random
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return PublicVar.Random.NextDouble().ToString(System.Globalization.CultureInfo.InvariantCulture).Substring(2); }
         }
 
@@ -60,7 +59,6 @@ namespace Common
         /// </summary>
         public static string RandomMinute
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return DateTime.Now.ToString("yyyyMMddHHmm"); }
         }
 
@@ -268,7 +266,6 @@ namespace Common
         private static string _bilibiliCookie = "";
         public static string BilibiliCookie
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 try
@@ -283,7 +280,6 @@ namespace Common
                 }
                 return _bilibiliCookie;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _bilibiliCookie = value;
@@ -312,14 +308,12 @@ namespace Common
         private static string _logData = "";
         public static string LogData
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 string logText = _logData;
                 _logData = "";
                 return logText;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 if (!ShowLog) return;
@@ -432,7 +426,6 @@ namespace Common
 
         public static string FFMPEGFileMD5
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 if (_ffmpegFileMD5 == string.Empty)
@@ -441,7 +434,6 @@ namespace Common
                 }
                 return _ffmpegFileMD5;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { _ffmpegFileMD5 = value; }
         }
         #endregion

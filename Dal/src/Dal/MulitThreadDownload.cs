@@ -33,7 +33,6 @@ namespace Dal
         //进度 
         public float Progress
         { 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 float progress = 0;
@@ -66,7 +65,6 @@ namespace Dal
 
         private static SystemDelegateFilterUrl _filterUrl;//链接筛选委托
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public MulitThreadDownload(string _savePath, JJDownInfo DInfo, int _partIndex = 0) //构造函数
         {
             _currentDownurls = new List<string>();
@@ -96,7 +94,6 @@ namespace Dal
             errorMsg = string.Empty;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void WriteLog(string o)
         {
             try
@@ -109,7 +106,6 @@ namespace Dal
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Start()//开始其他线程
         {
             WriteLog("开始下载->"+_downloadPath);
@@ -119,7 +115,6 @@ namespace Dal
             initThread.Start();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnExit()//当退出程序时
         {
             try
@@ -164,7 +159,6 @@ namespace Dal
         }
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void GetWebHeaderCollectionNewWay(WebHeaderCollection myWebHeaderCollection, string name, string value)
         {
             // The header is written through the non-public InnerCollection using reflection, which
@@ -183,7 +177,6 @@ namespace Dal
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void MonitorExitPause()//监控退出暂停
         {
             while (!PublicVar.IsExit)
@@ -205,7 +198,6 @@ namespace Dal
 
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void InitDownInfo()//初始化下载信息
         {
             fileSize = 0L;
@@ -305,7 +297,6 @@ namespace Dal
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void DownFile(object o)
         {
             string path = (o as object[])[0] as string;
@@ -364,7 +355,6 @@ namespace Dal
             ClearUpTempFile();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ClearUpTempFile()
         {
             WriteLog("进入同步区");
@@ -397,7 +387,6 @@ namespace Dal
 
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void GetDownUrls(List<string> tempUrl, List<string> downUrls)
         {
             foreach (string x in tempUrl)
@@ -439,7 +428,6 @@ namespace Dal
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private List<string> GetUrlList() //获得url列表
         {
             try
@@ -521,7 +509,6 @@ namespace Dal
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool DownloadPart(List<string> downUrls, string path, long[] range) //下载核心
         {
             try
@@ -676,7 +663,6 @@ namespace Dal
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void MergeFile(string path, List<string> files)//合并文件
         {
             moreMsg = "合并文件";

@@ -23,7 +23,6 @@ namespace DataAccess
         /// <param name="HtmlCode"></param>
         /// <param name="Av"></param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static BiliVideo ParseData(string HtmlCode, int Av, bool ApiData = false)
         {
             BiliVideo VideoInfo = new BiliVideo();
@@ -204,14 +203,12 @@ namespace DataAccess
 
         #region 视频解析器
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static List<BiliPInfo> BuildPagesFromView(BiliVideoView view, BiliVideo video)
         {
             // One part is built per list entry, and each part takes the video's title as its name.
             return view.List.Select(e => e.Value).Select(x => new BiliPInfo() { Av = video.Av, Cid = Convert.ToInt32(x.CID), P = x.Page, PName = x.Page + ">" + x.Part, Name = video.Title, Provinces = NewC.GetProvinces(video.Title) }).ToList();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static List<BiliPInfo> BuildPagesFromHtml(string html, BiliVideo video)
         {
             List<BiliPInfo> pages = new List<BiliPInfo>();
@@ -287,7 +284,6 @@ namespace DataAccess
                 return pages;
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static int GetCid(string page, int av, out string title) //CID
         {
             title = "";
@@ -345,7 +341,6 @@ namespace DataAccess
         #endregion
 
         #region 处理up头像
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void GetUpImage(ref BiliVideo VideoInfo)
         {
             try
@@ -373,7 +368,6 @@ namespace DataAccess
         /// 根据番剧ID和剧集ID获取cid
         /// </summary>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static int FormatCID(int cid, BiliVideo videoInfo, Dictionary<string, object> temp)
         {
             int oldcid = cid;

@@ -7,7 +7,6 @@ namespace DataAccess
 {
 	public static class Mp3Service
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static ReturnData GetMp3Url(int Cid)
 		{
 			try
@@ -37,7 +36,6 @@ namespace DataAccess
 		}
 
 		//数据统计
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void AnalysisClick(int CID, int Type = 0)
 		{
 			// Runs on its own thread so the caller never waits on the statistics POST.
@@ -47,7 +45,6 @@ namespace DataAccess
 				Type
 			});
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void SendClick(object o)
 		{
 			// Index order comes from AnalysisClick: 0 is CID, 1 is Type.

@@ -27,7 +27,6 @@ namespace Dal.bi
 
 		private readonly object logLock = new object();
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Live()
 		{
 			heartUrl = "https://api.live.bilibili.com/rc/v1/Seed/webHeart";
@@ -37,7 +36,6 @@ namespace Dal.bi
 			signUserName = "";
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Start()
 		{
 			// Both loops run as background threads, so they never keep the process alive; they
@@ -50,7 +48,6 @@ namespace Dal.bi
 			awardThread.Start();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SignLoop()
 		{
 			while (!PublicVar.IsExit)
@@ -74,7 +71,6 @@ namespace Dal.bi
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void AwardLoop()
 		{
 			while (!PublicVar.IsExit)
@@ -107,7 +103,6 @@ namespace Dal.bi
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void WriteLog(string message)
 		{
 			try
@@ -134,7 +129,6 @@ namespace Dal.bi
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private string HttpGet(string url)
 		{
 			RestClient client = new RestClient(url);
@@ -168,21 +162,18 @@ namespace Dal.bi
 			return response.Content;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void Sign()
 		{
 			string text = HttpGet(signUrl.Replace(":Time", NewC.ConvertDateTimeInt(DateTime.Now).ToString()));
 			WriteLog("\u27b9Sings" + text);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SendHeart()
 		{
 			string text = HttpGet(heartUrl + "?" + new Random().NextDouble().ToString());
 			WriteLog("\u24d7Gfit" + text);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void RefreshTask()
 		{
 			string text = HttpGet(string.Format(taskUrl, NewC.ConvertDateTimeInt(DateTime.Now)));

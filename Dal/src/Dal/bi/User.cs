@@ -11,7 +11,6 @@ namespace Dal.bi
 	{
 		public bool IsLogin = false;
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public User()
 		{
 			if (File.Exists(PublicConfig.BilibiliCookieFilePath))
@@ -22,7 +21,6 @@ namespace Dal.bi
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public BiliUserInfo GetUserInfo(string cookie = "")
 		{
 			int tries = 0;
