@@ -94,12 +94,12 @@ namespace Dal
             errorMsg = string.Empty;
         }
 
-        private void WriteLog(string o)
+        private void WriteLog(string message)
         {
             try
             {
                 // Logging failures are ignored, so logging never stops a download.
-                File.AppendAllText(_logPath, DateTime.Now + Environment.NewLine + o + Environment.NewLine);
+                File.AppendAllText(_logPath, DateTime.Now + Environment.NewLine + message + Environment.NewLine);
             }
             catch
             {
@@ -248,10 +248,10 @@ namespace Dal
             }
 
             WriteLog(string.Format("下载线程数：{0}", _maxThreadNum));
-            string text = NewC.GetTempFilePath(_downInfo.Pinfo);
+            string tempFilePath = NewC.GetTempFilePath(_downInfo.Pinfo);
             for (int i = 0; i < _maxThreadNum; i++)
             {
-                string tempPath = string.Format("{0}_partIndex{1}.temp", text, i);
+                string tempPath = string.Format("{0}_partIndex{1}.temp", tempFilePath, i);
                 _tempFile.Add(tempPath);
 
                 // Each of the _maxThreadNum workers gets fileSize/_maxThreadNum bytes, and the
@@ -304,7 +304,7 @@ namespace Dal
             long length = range[1] - range[0];
             long left = length;
             long chunkSize =  (long) (PublicConfig.DLength*1024.0*1024.0);
-            List<string> list = new List<string>();//分段临时文件
+            List<string> chunkPaths = new List<string>();//分段临时文件
 
             while (left >= 0L)
             {
@@ -332,10 +332,10 @@ namespace Dal
 
                 // The chunk file name carries its own byte bounds, so a rerun that finds a chunk
                 // file of the right length skips downloading it again.
-                string text = string.Format("{0}_{1}-{2}.temp", path.Replace(".temp", ""), subRange[0], subRange[1]);
-                list.Add(text);
+                string chunkPath = string.Format("{0}_{1}-{2}.temp", path.Replace(".temp", ""), subRange[0], subRange[1]);
+                chunkPaths.Add(chunkPath);
 
-                if (!DownloadPart(GetUrlList(), text, subRange))
+                if (!DownloadPart(GetUrlList(), chunkPath, subRange))
                 {
                     errorMsg = "下载失败";
                     if (!isPause)
@@ -351,7 +351,7 @@ namespace Dal
 
             // Chunks are merged in the order they were added, so the per-thread temp file holds
             // its bytes in range order.
-            MergeFile(path, list);
+            MergeFile(path, chunkPaths);
             ClearUpTempFile();
         }
 
@@ -389,11 +389,11 @@ namespace Dal
 
         private void GetDownUrls(List<string> tempUrl, List<string> downUrls)
         {
-            foreach (string x in tempUrl)
+            foreach (string url in tempUrl)
             {
                 try
                 {
-                    HttpWebRequest webRequest = (HttpWebRequest) WebRequest.Create(x);
+                    HttpWebRequest webRequest = (HttpWebRequest) WebRequest.Create(url);
                     webRequest.Timeout = 10000;
                     webRequest.ReadWriteTimeout = 10000;
                     if (_currentIsMobileUrl)
@@ -415,7 +415,7 @@ namespace Dal
                     }
                     if (httpWebResponse.ContentLength == fileSize)
                     {
-                        downUrls.Add(x);
+                        downUrls.Add(url);
                     }
                     // The probe only reads headers. Aborting and closing here releases the
                     // connection before the real download starts.

@@ -427,8 +427,8 @@ namespace Dal.bi
         {
             try
             {
-                string val = Common.Aes.Encrypt_AES(PublicConfig.BilibiliCookie);
-                File.WriteAllText(Common.PublicConfig.BilibiliCookieFilePath, val);
+                string encrypted = Common.Aes.Encrypt_AES(PublicConfig.BilibiliCookie);
+                File.WriteAllText(Common.PublicConfig.BilibiliCookieFilePath, encrypted);
             }
             catch { }
         }
