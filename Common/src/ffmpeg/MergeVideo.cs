@@ -122,7 +122,8 @@ namespace Common.ffmpeg
         {
             if(isVideoAndAudio)
             {
-                // This mode has no list file. StartVideoAndAudio passes each file as a separate -i input.
+                // This mode has no list file. StartVideoAndAudio passes each file as a separate
+                // -i input.
                 Thread thread = new Thread(StartVideoAndAudio);
                 thread.IsBackground = true;
                 thread.Start();

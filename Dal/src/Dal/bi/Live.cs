@@ -4,7 +4,6 @@ using RestSharp;
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Threading;
 
 namespace Dal.bi

@@ -2,7 +2,6 @@ using Common;
 using Mode;
 using System;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Collections.Generic;
 
 namespace Dal.bi
